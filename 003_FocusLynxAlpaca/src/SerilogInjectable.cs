@@ -1,0 +1,77 @@
+using CrossCOM.Utilities;
+using Serilog;
+using System;
+
+namespace FocusLynx.Alpaca
+{
+    public class SerilogInjectable : ILoggingProvider
+    {
+        public LogEventLevel LoggingLevel { get; set; } = LogEventLevel.Information;
+
+        private static string GetLoggingPath
+        {
+            get
+            {
+                // The logs live under the current user's local application data folder, so each
+                // user has separate logs.
+                var LocalAppData = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
+
+                var path = System.IO.Path.Combine(LocalAppData, @"Radian/Logs/Focus");
+                return path;
+            }
+        }
+
+        public SerilogInjectable()
+        {
+            // With daily rolling, Serilog inserts the date before the extension, giving one file
+            // per day named like RadianFocus-Log-yyyyMMdd.txt.
+            var configuration  = new LoggerConfiguration()
+                                .WriteTo.File(System.IO.Path.Combine(GetLoggingPath, "RadianFocus-Log-.txt"), outputTemplate: "{Timestamp:yyyy-MM-dd HH:mm:ss.fff zzz} [{Level:u3}] {Message:lj}{NewLine}{Exception}", rollingInterval: RollingInterval.Day);
+
+            var log = configuration.CreateLogger();
+            // This replaces the global logger, so every static Log call in the process writes
+            // here. Creating another instance redirects it again.
+            Serilog.Log.Logger = log;
+        }
+
+
+
+        public void LogMessage(string message, LogEventLevel messageType)
+        {
+            // Messages below LoggingLevel are skipped. The logger keeps Serilog's default
+            // Information minimum, so lowering LoggingLevel alone does not write lower levels.
+            if (messageType < LoggingLevel) return;
+
+            switch (messageType)
+            {
+                case LogEventLevel.Verbose:
+                    Log.Verbose(message);
+                    break;
+                case LogEventLevel.Debug:
+                    Log.Debug(message);
+                    break;
+                case LogEventLevel.Information:
+                    Log.Information(message);
+                    break;
+                case LogEventLevel.Warning:
+                    Log.Warning(message);
+                    break;
+                case LogEventLevel.Error:
+                    Log.Error(message);
+                    break;
+                case LogEventLevel.Fatal:
+                    Log.Fatal(message);
+                    break;
+                default:
+                    Log.Information(message);
+                    break;
+            }
+        }
+
+        public void LogMessage(Exception ex)
+        {
+            // Only the message text is written, without the stack trace.
+            Log.Error(ex.Message);
+        }
+    }
+}
