@@ -1,5 +1,4 @@
 using ASCOM.Standard.Interfaces;
-using ASCOM.Standard.Types;
 using CrossCOM.Utilities;
 using Jalrobex.FocusLynx;
 using Jalrobex.Interfaces;

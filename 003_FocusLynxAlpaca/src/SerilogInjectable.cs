@@ -36,6 +36,14 @@ namespace FocusLynx.Alpaca
 
 
 
+        /// <summary>
+        /// Logs a message at the Information level.
+        /// </summary>
+        public void LogMessage(string message)
+        {
+            LogMessage(message, LogEventLevel.Information);
+        }
+
         public void LogMessage(string message, LogEventLevel messageType)
         {
             // Messages below LoggingLevel are skipped. The logger keeps Serilog's default

@@ -1,10 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Threading;
-using Jalrobex.Interfaces.Types;
 using Jalrobex.FocusLynx;
 using Jalrobex.Interfaces;
-using Jalrobex.FocusLynx.Logging;
+using static Jalrobex.FocusLynx.Logging;
 using CrossCOM.Utilities;
 using FocusLynx.DataTypes;
 

@@ -654,7 +654,7 @@ namespace TorriTor
             else { waiter.SetTimeoutOccurred(); HandleTimeoutEvent(); }
         }
 
-        internal void SendCommand(string cmd, FocuserManualResetEvent responseEvent)
+        internal void SendCommand(string cmd, FocuserManualResetEvent responseEvent = null)
         {
             focuserCommunicator.SendString(cmd, responseEvent);
             if (responseEvent != null)

@@ -18,7 +18,6 @@ namespace FocusLynx.Alpaca.Pages
 {
     [Route("/focuslynxfocuser/{FocuserID:int}")]
     [Route("/focuslynxfocuser")]
-    [Route("/")]
     public class FocusLynxFocuser : ComponentBase, IDisposable
     {
         [Parameter]
@@ -32,8 +31,8 @@ namespace FocusLynx.Alpaca.Pages
         private string SetupLink
         {
             // The hub index is FocuserID divided by two and rounded down, because each hub carries
-            // two focusers. For example, FocuserID 3 opens "focuslynxhub/1".
-            get { return string.Format("focuslynxhub/{0}", Convert.ToInt16(Math.Floor((double)FocuserID / 2))); }
+            // two focusers. For example, FocuserID 3 opens "instancesettings/1".
+            get { return string.Format("instancesettings/{0}", Convert.ToInt16(Math.Floor((double)FocuserID / 2))); }
         }
 
         private Dictionary<string, int> settings = new Dictionary<string, int>();

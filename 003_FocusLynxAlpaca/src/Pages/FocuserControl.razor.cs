@@ -1,6 +1,3 @@
-using ASCOM.Standard.AlpacaTypes;
-using ASCOM.Standard.Exceptions;
-using ASCOM.Standard.Utilities;
 using Blazored.Toast.Services;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;

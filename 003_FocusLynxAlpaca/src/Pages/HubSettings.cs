@@ -312,11 +312,11 @@ namespace FocusLynx.Alpaca.Pages
         { 
             get 
             {
-                return ConnectionMethod == TorriTor.ConnectionMethods.COM; 
+                return ConnectionMethod == TorriTor.ConnectionMethods.Serial; 
             } 
             set 
             {
-                ConnectionMethod = TorriTor.ConnectionMethods.COM;
+                ConnectionMethod = TorriTor.ConnectionMethods.Serial;
                 // This selects the WiFi address rather than a serial port, leaving
                 // SelectedComPorts as it was.
                 if (WiFiIPs.Contains(Hub.SavedIPAddress))
@@ -330,11 +330,11 @@ namespace FocusLynx.Alpaca.Pages
         { 
             get
             {
-                return ConnectionMethod == TorriTor.ConnectionMethods.Ethernet;
+                return ConnectionMethod == TorriTor.ConnectionMethods.WiredEthernet;
             } 
             set 
             {
-                ConnectionMethod = TorriTor.ConnectionMethods.Ethernet;
+                ConnectionMethod = TorriTor.ConnectionMethods.WiredEthernet;
                 // Prefer the hub's saved address if it is still discovered, else the first one;
                 // with an empty list the selection stays as it was.
                 if (EthernetIPs.Contains(Hub.SavedIPAddress))
@@ -710,7 +710,7 @@ namespace FocusLynx.Alpaca.Pages
             // them.
             Hub.ConnectionMethod = ConnectionMethod;
 
-            if (ConnectionMethod == TorriTor.ConnectionMethods.COM)
+            if (ConnectionMethod == TorriTor.ConnectionMethods.Serial)
                 Hub.COMPortName = SelectedComPorts;
 
             else if (ConnectionMethod == TorriTor.ConnectionMethods.WiFi)
@@ -720,7 +720,7 @@ namespace FocusLynx.Alpaca.Pages
                     Hub.SavedIPAddress = SelectedWiFi;
             }
 
-            else if (ConnectionMethod == TorriTor.ConnectionMethods.Ethernet)
+            else if (ConnectionMethod == TorriTor.ConnectionMethods.WiredEthernet)
             {
                 if (SelectedEthernet != string.Empty && SelectedEthernet != null)
                     Hub.SavedIPAddress = SelectedEthernet;

@@ -1,4 +1,3 @@
-using ASCOM.Standard.AlpacaClients;
 using Blazored.Toast.Services;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;

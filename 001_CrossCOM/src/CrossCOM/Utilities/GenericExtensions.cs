@@ -24,14 +24,29 @@ namespace CrossCOM.Utilities
         Information = 2,
 
         /// <summary>
+        /// Another name for <see cref="Information"/>.
+        /// </summary>
+        Info = Information,
+
+        /// <summary>
         /// The warning
         /// </summary>
         Warning = 3,
 
         /// <summary>
+        /// Another name for <see cref="Warning"/>.
+        /// </summary>
+        Major = Warning,
+
+        /// <summary>
         /// The error
         /// </summary>
         Error = 4,
+
+        /// <summary>
+        /// Another name for <see cref="Error"/>.
+        /// </summary>
+        Critical = Error,
 
         /// <summary>
         /// The fatal
