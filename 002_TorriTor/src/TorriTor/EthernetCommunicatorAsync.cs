@@ -43,8 +43,8 @@ namespace TorriTor
             mySocket.BeginConnect(EthernetEndPoint, ConnectCallback, new object());
 
             Logger.LogMessage("Attempting to connect from IP Address: " 
-                              + IPAddress.Parse(((IPEndPoint)mySocket.LocalEndPoint).Address.ToString()) 
-                              + " and port: " + ((IPEndPoint)mySocket.LocalEndPoint).Port, LogEventLevel.Verbose);
+                              + ((IPEndPoint)mySocket.LocalEndPoint)?.Address 
+                              + " and port: " + ((IPEndPoint)mySocket.LocalEndPoint)?.Port, LogEventLevel.Verbose);
 
             connectResetEvent.WaitOne(5000);
 
