@@ -14,7 +14,7 @@ namespace FocusLynx.Alpaca
             {
                 // The logs live under the current user's local application data folder, so each
                 // user has separate logs.
-                var LocalAppData = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
+                var LocalAppData = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.DoNotVerify);
 
                 var path = System.IO.Path.Combine(LocalAppData, @"Radian/Logs/Focus");
                 return path;

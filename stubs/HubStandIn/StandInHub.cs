@@ -257,7 +257,7 @@ namespace HubStandIn
 
             if ((arg = Argument(command, "MA")) != null) { f.MoveTo(Range(Number(arg, 6), 0, f.MaxPosition)); return "M\n"; }
             if (command == "CENTER") { f.MoveTo(f.MaxPosition / 2); return "M\n"; }
-            if (command == "HOME") { f.MoveTo(0); f.Homing = true; return "H\n"; }
+            if (command == "HOME") { f.MoveTo(0); f.Homing = true; f.Homed = false; return "H\n"; }
             if (command == "HALT") { f.Halt(); return "HALTED\n"; }
             if ((arg = Argument(command, "SCCP")) != null) { f.Halt(); f.Position = Range(Number(arg, 6), 0, f.MaxPosition); return "SET\n"; }
             if ((arg = Argument(command, "SETMAX")) != null) { f.MaxPosition = Number(arg, 6); return "SET\n"; }
@@ -349,7 +349,8 @@ namespace HubStandIn
 
         /// <summary>
         /// One focuser's settings and motion. A move runs at a fixed speed, so a status asked
-        /// for during it reports the focuser moving and on its way.
+        /// for during it reports the focuser moving and on its way. The focuser starts homed, as
+        /// after the hub's power-up.
         /// </summary>
         private class FocuserState
         {
@@ -372,7 +373,7 @@ namespace HubStandIn
             internal int Position { get; set; }
             internal bool Moving { get; private set; }
             internal bool Homing { get; set; }
-            internal bool Homed { get; private set; }
+            internal bool Homed { get; set; } = true;
             internal bool TempCompOn { get; set; }
             internal char TempCompMode { get; set; } = 'A';
             internal int[] Coefficients { get; } = { 86, 86, 86, 86, 86 };

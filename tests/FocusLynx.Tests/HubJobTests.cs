@@ -76,8 +76,8 @@ namespace FocusLynx.Tests
             Until(() => !focuser.IsMoving && focuser.Position == halted + 1000, "the move");
 
             focuser.Home();
-            Until(() => !focuser.IsMoving && focuser.IsHomed, "homing");
-            Assert.Equal(0, focuser.Position);
+            Until(() => focuser.IsHoming, "homing");
+            Until(() => !focuser.IsMoving && focuser.IsHomed && focuser.Position == 0, "the home position");
 
             focuser.Center();
             Until(() => !focuser.IsMoving && focuser.Position == focuser.MaxPosition / 2, "the move to the center", 20);

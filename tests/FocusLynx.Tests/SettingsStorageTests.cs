@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.IO;
 using CrossCOM.Utilities;
 using Jalrobex.FocusLynx;
 using Xunit;
@@ -74,6 +76,7 @@ namespace FocusLynx.Tests
             Assert.Same(HubStorage.Hubs.GetValue(2).Focuser2, HubStorage.GetFocuser(5));
             Assert.Equal(uuid, HubStorage.GetFocuser(5).InstanceUUID);
             Assert.Throws<KeyNotFoundException>(() => HubStorage.GetFocuser(7));
+            Assert.True(File.Exists(Path.Combine(Environment.GetEnvironmentVariable("HOME"), ".config/Radian/FocuserData/HubInstanceData.xml")));
             Assert.Same(HubStorage.Hubs.GetValue(0).Focuser2, HubStorage.GetFocuserOrDefault(7));
         }
     }

@@ -33,8 +33,9 @@ namespace Jalrobex.Cross.Utilities
                 }
                 else
                 {
-                    // Linux, BSD cases
-                    return Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
+                    // Linux, BSD cases. The folder is given even before it exists (a new home has no
+                    // .config yet); the settings writers create it.
+                    return Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.DoNotVerify);
                 }
             }
         }        
