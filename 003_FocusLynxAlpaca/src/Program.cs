@@ -117,7 +117,7 @@ namespace FocusLynx.Alpaca
 
                 DeviceManager.SetPreventDisconnects(() => { return ServerSettings.Default.PreventDisconnects; });
 
-                DeviceManager.SetPreventDisconnects(() => { return ServerSettings.Default.PreventDispose; });
+                DeviceManager.SetPreventDispose(() => { return ServerSettings.Default.PreventDispose; });
                 try
                 {
                     // A failure here is only logged, and the web host still starts.

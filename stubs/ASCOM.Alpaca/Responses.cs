@@ -1,7 +1,8 @@
 // Stand-in for the ASCOM Alpaca library's response types, which no package registry here
-// serves. Only the types and constructors this program calls are written; each carries the
-// Alpaca API's field names.
+// serves. Only the types and constructors this program calls are written; each field carries the
+// Alpaca API's name, whatever naming the host's JSON options give.
 using System.Collections.Generic;
+using System.Text.Json.Serialization;
 
 namespace ASCOM.Alpaca.Responses
 {
@@ -10,19 +11,59 @@ namespace ASCOM.Alpaca.Responses
     /// </summary>
     public abstract class Response
     {
+        [JsonPropertyName("ClientTransactionID")]
         public uint ClientTransactionID { get; set; }
 
+        [JsonPropertyName("ServerTransactionID")]
         public uint ServerTransactionID { get; set; }
 
+        [JsonPropertyName("ErrorNumber")]
         public int ErrorNumber { get; set; }
 
+        [JsonPropertyName("ErrorMessage")]
         public string ErrorMessage { get; set; } = string.Empty;
+    }
+
+    /// <summary>
+    /// An answer that carries no value, such as that of a command or of an error.
+    /// </summary>
+    public class MethodResponse : Response
+    {
+    }
+
+    /// <summary>
+    /// An answer that carries a value.
+    /// </summary>
+    public abstract class ValueResponse<T> : Response
+    {
+        [JsonPropertyName("Value")]
+        public T Value { get; set; }
+    }
+
+    public class BoolResponse : ValueResponse<bool>
+    {
+    }
+
+    public class IntResponse : ValueResponse<int>
+    {
+    }
+
+    public class DoubleResponse : ValueResponse<double>
+    {
+    }
+
+    public class StringResponse : ValueResponse<string>
+    {
+    }
+
+    public class StringListResponse : ValueResponse<IList<string>>
+    {
     }
 
     /// <summary>
     /// An answer whose Value is a list of integers.
     /// </summary>
-    public class IntListResponse : Response
+    public class IntListResponse : ValueResponse<List<int>>
     {
         public IntListResponse(uint clientTransactionID, uint serverTransactionID, List<int> value)
         {
@@ -30,8 +71,6 @@ namespace ASCOM.Alpaca.Responses
             ServerTransactionID = serverTransactionID;
             Value = value;
         }
-
-        public List<int> Value { get; set; }
     }
 
     /// <summary>
@@ -47,16 +86,20 @@ namespace ASCOM.Alpaca.Responses
             Location = location;
         }
 
+        [JsonPropertyName("ServerName")]
         public string ServerName { get; set; }
 
+        [JsonPropertyName("Manufacturer")]
         public string Manufacturer { get; set; }
 
+        [JsonPropertyName("ManufacturerVersion")]
         public string ManufacturerVersion { get; set; }
 
+        [JsonPropertyName("Location")]
         public string Location { get; set; }
     }
 
-    public class AlpacaDescriptionResponse : Response
+    public class AlpacaDescriptionResponse : ValueResponse<AlpacaDeviceDescription>
     {
         public AlpacaDescriptionResponse(uint clientTransactionID, uint serverTransactionID, AlpacaDeviceDescription value)
         {
@@ -64,8 +107,6 @@ namespace ASCOM.Alpaca.Responses
             ServerTransactionID = serverTransactionID;
             Value = value;
         }
-
-        public AlpacaDeviceDescription Value { get; set; }
     }
 
     /// <summary>
@@ -81,16 +122,20 @@ namespace ASCOM.Alpaca.Responses
             UniqueID = uniqueID;
         }
 
+        [JsonPropertyName("DeviceName")]
         public string DeviceName { get; set; }
 
+        [JsonPropertyName("DeviceType")]
         public string DeviceType { get; set; }
 
+        [JsonPropertyName("DeviceNumber")]
         public int DeviceNumber { get; set; }
 
+        [JsonPropertyName("UniqueID")]
         public string UniqueID { get; set; }
     }
 
-    public class AlpacaConfiguredDevicesResponse : Response
+    public class AlpacaConfiguredDevicesResponse : ValueResponse<List<AlpacaConfiguredDevice>>
     {
         public AlpacaConfiguredDevicesResponse(uint clientTransactionID, uint serverTransactionID, List<AlpacaConfiguredDevice> value)
         {
@@ -98,7 +143,5 @@ namespace ASCOM.Alpaca.Responses
             ServerTransactionID = serverTransactionID;
             Value = value;
         }
-
-        public List<AlpacaConfiguredDevice> Value { get; set; }
     }
 }

@@ -15,9 +15,7 @@ namespace FocusLynx.Tests
         [Fact]
         public void UrlsArgumentSavesThePortAndTheRemoteAccessChoice()
         {
-            ServerSettings.Default.AllowRemoteAccess = true;
-            var host = new ProgramHost();
-            host.Stop();
+            var host = ProgramHost.Shared;
 
             var saved = FileSerializer.DeSerializeObjectFromFile<Settings>(SettingsFile);
             Assert.Equal(host.Port, saved.Port);
@@ -27,8 +25,8 @@ namespace FocusLynx.Tests
         [Fact]
         public void ResetArgumentRestoresTheDefaultsAndExits()
         {
-            ServerSettings.Default.Port = 5999;
-            ServerSettings.Default.Location = "Backyard";
+            var kept = File.Exists(SettingsFile) ? ServerSettings.Default : null;
+            ServerSettings.Default = new Settings { Port = 5999, Location = "Backyard" };
             ServerSettings.Save();
 
             Program.Main(new[] { "--reset" });
@@ -36,6 +34,11 @@ namespace FocusLynx.Tests
             Assert.Equal(4147, ServerSettings.Default.Port);
             Assert.Equal("Radian Server", ServerSettings.Default.Location);
             Assert.False(File.Exists(SettingsFile));
+            if (kept != null)
+            {
+                ServerSettings.Default = kept;
+                ServerSettings.Save();
+            }
         }
     }
 }
