@@ -6,6 +6,7 @@ using Blazored.Toast;
 using FocusLynx.Alpaca.Shared;
 using Bunit;
 using Bunit.Rendering;
+using Bunit.TestDoubles;
 using FocusLynx.Alpaca.Data;
 using Jalrobex.FocusLynx;
 using Microsoft.AspNetCore.Components;
@@ -37,7 +38,13 @@ namespace FocusLynx.Tests
             _ = storage.Value;
             Services.AddBlazoredToast();
             Services.AddSingleton<MenuRefreshService>();
+            Authorization = AddAuthorization();
         }
+
+        /// <summary>
+        /// Who the pages see signed in: nobody until a test says otherwise.
+        /// </summary>
+        protected BunitAuthorizationContext Authorization { get; }
 
         protected static HubRev3 FirstHub => HubStorage.Hubs.GetValue(0);
 
