@@ -36,6 +36,17 @@ namespace ASCOM.Alpaca.Responses
     /// </summary>
     public abstract class ValueResponse<T> : Response
     {
+        protected ValueResponse()
+        {
+        }
+
+        protected ValueResponse(uint clientTransactionID, uint serverTransactionID, T value)
+        {
+            ClientTransactionID = clientTransactionID;
+            ServerTransactionID = serverTransactionID;
+            Value = value;
+        }
+
         [JsonPropertyName("Value")]
         public T Value { get; set; }
     }
@@ -66,10 +77,8 @@ namespace ASCOM.Alpaca.Responses
     public class IntListResponse : ValueResponse<List<int>>
     {
         public IntListResponse(uint clientTransactionID, uint serverTransactionID, List<int> value)
+            : base(clientTransactionID, serverTransactionID, value)
         {
-            ClientTransactionID = clientTransactionID;
-            ServerTransactionID = serverTransactionID;
-            Value = value;
         }
     }
 
@@ -102,10 +111,8 @@ namespace ASCOM.Alpaca.Responses
     public class AlpacaDescriptionResponse : ValueResponse<AlpacaDeviceDescription>
     {
         public AlpacaDescriptionResponse(uint clientTransactionID, uint serverTransactionID, AlpacaDeviceDescription value)
+            : base(clientTransactionID, serverTransactionID, value)
         {
-            ClientTransactionID = clientTransactionID;
-            ServerTransactionID = serverTransactionID;
-            Value = value;
         }
     }
 
@@ -138,10 +145,8 @@ namespace ASCOM.Alpaca.Responses
     public class AlpacaConfiguredDevicesResponse : ValueResponse<List<AlpacaConfiguredDevice>>
     {
         public AlpacaConfiguredDevicesResponse(uint clientTransactionID, uint serverTransactionID, List<AlpacaConfiguredDevice> value)
+            : base(clientTransactionID, serverTransactionID, value)
         {
-            ClientTransactionID = clientTransactionID;
-            ServerTransactionID = serverTransactionID;
-            Value = value;
         }
     }
 }
