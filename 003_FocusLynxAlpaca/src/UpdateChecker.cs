@@ -86,10 +86,10 @@ namespace FocusLynx.Alpaca
                 // Single throws unless exactly one matching child exists. That exception, like a
                 // failed download, is caught below and reported as false.
                 XElement version = xDoc.Descendants("versionGetter").Descendants(ProductName)
-                    .Single(_ => _.Name == "version");
+                    .Elements().Single(_ => _.Name == "version");
 
                 XElement url = xDoc.Descendants("versionGetter").Descendants(ProductName)
-                    .Single(_ => _.Name == "url");
+                    .Elements().Single(_ => _.Name == "url");
 
 
 
