@@ -157,6 +157,7 @@ namespace FocusLynx.Tests
             Assert.Equal(Address, focuser.Action("GetIPAddress", ""));
             Assert.Equal("True", focuser.Action("GetWiFiAttachedState", ""));
             Assert.Equal("2.2.0", focuser.Action("GetWiFiFirmware", ""));
+            Assert.Equal("FocusLynx", focuser.Action("GetControllerID", ""));
 
             focuser.Action("SetTempCoeffValue", "A|86");
             focuser.Action("SetTempCoeffName", "A|Summer");

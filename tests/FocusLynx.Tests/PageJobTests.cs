@@ -88,14 +88,16 @@ namespace FocusLynx.Tests
         }
 
         [Fact]
-        public void HubsPageAddsAndRemovesAHubAndTheMenuFollows()
+        public void HubsPageAddsAndRemovesHubsAndTheMenuFollows()
         {
             var page = Page<Hubs>();
             var menuEntries = page.FindAll("li.nav-item").Count;
 
             Click(page, "Add");
+            var first = HubStorage.Hubs.GetKeys().Max();
+            Click(page, "Add");
             var added = HubStorage.Hubs.GetKeys().Max();
-            page.WaitForAssertion(() => Assert.Equal(menuEntries + 1, page.FindAll("li.nav-item").Count), Wait);
+            page.WaitForAssertion(() => Assert.Equal(menuEntries + 2, page.FindAll("li.nav-item").Count), Wait);
             Assert.Contains("Added a new Hub.", page.Markup);
             Assert.Contains($"href=\"focuser/{added * 2}\"", page.Markup);
 
@@ -104,6 +106,9 @@ namespace FocusLynx.Tests
             Click(page, "Remove");
             Assert.False(HubStorage.Hubs.ContainsKey(added));
             Assert.Contains("Removed hub", page.Markup);
+            Change(page, ".main input[type=checkbox]", true);
+            Click(page, "Remove");
+            Assert.False(HubStorage.Hubs.ContainsKey(first));
             page.WaitForAssertion(() => Assert.Equal(menuEntries, page.FindAll("li.nav-item").Count), Wait);
         }
 
@@ -150,6 +155,7 @@ namespace FocusLynx.Tests
             Change(page, "input[type=number]", -20000, 5);
             Change(page, ".main select", "C");
             Click(page, "Save");
+            Assert.Contains("Settings saved!", page.Markup);
 
             Assert.Equal("Cold night", focuser.GetTempCoeffName('C'));
             FirstHub.DisconnectHub();

@@ -953,7 +953,7 @@ namespace TorriTor
                     break;
 
                 case "GetControllerID":
-                    result = this.myHub.HubController.ToString();
+                    result = this.myHub.HubController.Controller.ToString();
                     break;
 
                 case "GetCanHome":

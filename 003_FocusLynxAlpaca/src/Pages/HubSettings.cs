@@ -317,13 +317,13 @@ namespace FocusLynx.Alpaca.Pages
             set 
             {
                 ConnectionMethod = TorriTor.ConnectionMethods.Serial;
-                // This selects the WiFi address rather than a serial port, leaving
-                // SelectedComPorts as it was.
-                if (WiFiIPs.Contains(Hub.SavedIPAddress))
-                    SelectedWiFi = Hub.SavedIPAddress;
+                // Prefer the hub's saved port if it is still listed, else the first one; with an
+                // empty list the selection stays as it was.
+                if (ComPorts.Contains(Hub.COMPortName))
+                    SelectedComPorts = Hub.COMPortName;
 
-                else if (WiFiIPs.Length > 0)
-                    SelectedWiFi = WiFiIPs[0];
+                else if (ComPorts.Length > 0)
+                    SelectedComPorts = ComPorts[0];
             }
         }
         public bool Ethernet 

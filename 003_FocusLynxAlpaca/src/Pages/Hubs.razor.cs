@@ -152,6 +152,11 @@ namespace FocusLynx.Alpaca.Pages
                         HubStorage.RemoveInstance(this.SelectedHub);
                         DisplaySuccess("Removed hub");
                         menuRefresh.Changed();
+                        if (HubStorage.Hubs.Count > 1)
+                        {
+                            // Selects the newest remaining non-default hub, as after adding.
+                            this.SelectedHub = HubStorage.Hubs.Where(h => h.Key != 0).Last().Key;
+                        }
                     }
                     // Clears the confirmation after every attempt on a non-default hub, so each
                     // removal needs a fresh tick.

@@ -307,6 +307,7 @@ namespace FocusLynx.Alpaca.Pages
                 // ValidateMode above guarantees TCMode is exactly one letter from A to E, so
                 // indexing [0] cannot fail or drop characters.
                 Focuser.SetTempCompMode(TCMode[0]);
+                DisplaySuccess("Settings saved!");
             }
             catch (Exception e)
             {
