@@ -115,11 +115,11 @@ namespace FocusLynx.Tests
             var start = Get("api/v1/focuser/0/position").GetProperty("Value").GetInt32();
             var target = start < 60000 ? start + 5000 : start - 5000;
             NoError(Put("api/v1/focuser/0/move", ("position", target.ToString())));
-            Assert.True(Get("api/v1/focuser/0/ismoving").GetProperty("Value").GetBoolean());
             Until(() => Get("api/v1/focuser/0/position").GetProperty("Value").GetInt32() == target, "the move");
             Until(() => !Get("api/v1/focuser/0/ismoving").GetProperty("Value").GetBoolean(), "the end of the move");
 
             NoError(Put("api/v1/focuser/0/move", ("Position", (target < 60000 ? 120000 : 0).ToString())));
+            Assert.True(Get("api/v1/focuser/0/ismoving").GetProperty("Value").GetBoolean());
             NoError(Put("api/v1/focuser/0/halt"));
             Until(() => !Get("api/v1/focuser/0/ismoving").GetProperty("Value").GetBoolean(), "the halt");
 

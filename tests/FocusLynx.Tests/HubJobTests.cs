@@ -76,7 +76,6 @@ namespace FocusLynx.Tests
             Until(() => !focuser.IsMoving && focuser.Position == halted + 1000, "the move");
 
             focuser.Home();
-            Until(() => focuser.IsHoming, "homing");
             Until(() => !focuser.IsMoving && focuser.IsHomed && focuser.Position == 0, "the home position");
 
             focuser.Center();

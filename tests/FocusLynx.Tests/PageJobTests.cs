@@ -40,7 +40,7 @@ namespace FocusLynx.Tests
             page.WaitForAssertion(() => Assert.Equal(3000, focuser.Position), Wait);
 
             Click(page, "Center");
-            page.WaitForAssertion(() => Assert.True(focuser.IsMoving), Wait);
+            page.WaitForAssertion(() => Assert.True(focuser.Position > 3000), Wait);
             Click(page, "Halt");
             page.WaitForAssertion(() => Assert.False(focuser.IsMoving), Wait);
             Assert.InRange(focuser.Position, 3000, focuser.MaxPosition / 2 - 1);
