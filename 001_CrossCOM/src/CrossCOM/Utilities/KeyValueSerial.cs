@@ -79,16 +79,16 @@ namespace CrossCOM.Utilities
         /// Sets the value.
         /// </summary>
         /// <param name="Key">The key.</param>
+        /// <param name="Value">The value.</param>
         /// <exception cref="System.Collections.Generic.KeyNotFoundException">Key not found</exception>
-        public void SetValue(TKey Key)
+        public void SetValue(TKey Key, TValue Value)
         {
-            // Despite its name this removes the first entry with the key and takes no value; a
-            // missing key throws.
+            // The first entry with the key takes the value in its place; a missing key throws.
             foreach (KeyValuePair<TKey, TValue> kvp in this)
             {
                 if (kvp.Key.Equals(Key))
                 {
-                    this.Remove(kvp);
+                    this[this.IndexOf(kvp)] = new KeyValuePair<TKey, TValue>(Key, Value);
                     return;
                 }
             }
