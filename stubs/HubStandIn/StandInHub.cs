@@ -23,7 +23,10 @@ namespace HubStandIn
         private static readonly string[] DeviceTypes =
             { "OA", "OB", "OC", "OD", "OI", "OJ", "OK", "FA", "FB", "FC", "FD", "FE", "FF", "SO", "SP", "SQ", "RA", "RS", "RT", "TA", "ZZ" };
 
-        private static readonly (string Ssid, int Security, int Strength)[] NearbyNetworks =
+        /// <summary>
+        /// The networks a WiFi scan finds; none when empty.
+        /// </summary>
+        public (string Ssid, int Security, int Strength)[] NearbyNetworks { get; set; } =
             { ("Observatory", 5, 62), ("Dome Camera", 0, 40), ("Old Router", 1, 18) };
 
         private readonly IPAddress address;
@@ -207,11 +210,11 @@ namespace HubStandIn
             if ((arg = Argument(command, "SCLB")) != null) { ledBrightness = Range(Number(arg, 3), 0, 100); return "SET\n"; }
 
             if (command == "WIFISCAN") { scanId++; scanBuffer = -1; return "SET\n"; }
-            if (command == "LOADNET") { scanBuffer = (scanBuffer + 1) % NearbyNetworks.Length; return "SET\n"; }
+            if (command == "LOADNET") { scanBuffer = (scanBuffer + 1) % Math.Max(NearbyNetworks.Length, 1); return "SET\n"; }
             if (command == "GETNET")
             {
                 var index = Math.Max(scanBuffer, 0);
-                var network = NearbyNetworks[index];
+                var network = index < NearbyNetworks.Length ? NearbyNetworks[index] : (Ssid: "", Security: 0, Strength: 0);
                 return Block("SCAN INFO", "SC Index = " + index, "Scan  ID = " + scanId, "NetCount = " + NearbyNetworks.Length,
                     "ScanSSID = " + network.Ssid, "Sec Mode = " + network.Security, "Net Type = 1", "Sig  Str = " + network.Strength);
             }

@@ -203,6 +203,19 @@ namespace FocusLynx.Tests
             hub.PerformWiFiScan();
             Until(() => hub.WiFiScanComplete, "the WiFi scan", 20);
             Assert.Equal(new[] { "Dome Camera", "Observatory", "Old Router" }, hub.FoundNetworks.Select(n => n.IndexedNetworkSSID).OrderBy(s => s));
+            var networks = StandIn.NearbyNetworks;
+            StandIn.NearbyNetworks = new (string, int, int)[0];
+            try
+            {
+                hub.PerformWiFiScan();
+                Until(() => hub.WiFiScanComplete, "the empty WiFi scan", 20);
+                Thread.Sleep(500);
+                Assert.Empty(hub.FoundNetworks);
+            }
+            finally
+            {
+                StandIn.NearbyNetworks = networks;
+            }
 
             hub.WiFiNetworkSSID = "A network name of 24 chr";
             hub.WiFiNetworkSecurityMode = "D";

@@ -84,8 +84,9 @@ namespace TorriTor
             Logger.LogMessage("Disconnecting and Nulling tcp socket object", LogEventLevel.Verbose);
 
             if ( mySocket == null ) return;
-            if ( mySocket.Connected )
-                mySocket.Close();
+            // Closed whether or not it still reports connected, so a dropped link's socket is
+            // released too.
+            mySocket.Close();
             mySocket = null;
         }
 

@@ -482,9 +482,9 @@ namespace TorriTor
             set
             {
                 VerifyConnected();
-                // This is refused when no temperature probe is attached, before anything is sent
-                // to the hub.
-                if (!TempCompAvailable) throw new NotImplementedException("Temperature compensation is not available on this device");
+                // Turning it on is refused when no temperature probe is attached, before anything
+                // is sent to the hub; turning it off always goes through.
+                if (value && !TempCompAvailable) throw new NotImplementedException("Temperature compensation is not available on this device");
 
                 // change firmware value
                 this.SetTempCompEnabled(value);
@@ -858,7 +858,8 @@ namespace TorriTor
                     break;
 
                 case "GetWiFiWEPIndex":
-                    result = myHub.WiFiNetworkWepKeyIndex.ToString();
+                    // Given counting from 1, as SetWiFiWEPIndex takes it.
+                    result = (myHub.WiFiNetworkWepKeyIndex + 1).ToString();
                     break;
 
                 case "SetWiFiWEPIndex":
@@ -1327,11 +1328,15 @@ namespace TorriTor
 
         private void MoveAbsolute(int newPos)
         {
-            // Targets above MaxPosition are clamped rather than rejected, so a move to 200000 with
-            // a maximum of 125000 goes to 125000.
+            // Targets outside 0..MaxPosition are clamped rather than rejected, so a move to 200000
+            // with a maximum of 125000 goes to 125000, and a move to -5 goes to 0.
             if (newPos > MaxPosition)
             {
                 newPos = MaxPosition;
+            }
+            if (newPos < 0)
+            {
+                newPos = 0;
             }
 
             // "ZZ" is the unknown device type. Moving is refused until a real type is set.

@@ -266,13 +266,16 @@ namespace TorriTor
             {
                 var ips = new List<string>();
 
-                foreach (var cacheddevice in NetworkDiscovery.CachedDevices)
+                lock (NetworkDiscovery.CachedDevices)
                 {
-                    // Wired hubs are told apart by a FOCUSLYNX announcement that does not mention
-                    // WIFI.
-                    if (cacheddevice.Message.Contains("FOCUSLYNX") && !cacheddevice.Message.Contains("WIFI"))
+                    foreach (var cacheddevice in NetworkDiscovery.CachedDevices)
                     {
-                        ips.Add(cacheddevice.Address.ToString());
+                        // Wired hubs are told apart by a FOCUSLYNX announcement that does not
+                        // mention WIFI.
+                        if (cacheddevice.Message.Contains("FOCUSLYNX") && !cacheddevice.Message.Contains("WIFI"))
+                        {
+                            ips.Add(cacheddevice.Address.ToString());
+                        }
                     }
                 }
                 return ips;
@@ -285,11 +288,14 @@ namespace TorriTor
             {
                 var ips = new List<string>();
 
-                foreach (var cacheddevice in NetworkDiscovery.CachedDevices)
+                lock (NetworkDiscovery.CachedDevices)
                 {
-                    if (cacheddevice.Message.Contains("OPTECWIFI") ||cacheddevice.Message.Contains("WIFIFOCUSLYNX"))
+                    foreach (var cacheddevice in NetworkDiscovery.CachedDevices)
                     {
-                        ips.Add(cacheddevice.Address.ToString());
+                        if (cacheddevice.Message.Contains("OPTECWIFI") ||cacheddevice.Message.Contains("WIFIFOCUSLYNX"))
+                        {
+                            ips.Add(cacheddevice.Address.ToString());
+                        }
                     }
                 }
                 return ips;
@@ -311,9 +317,11 @@ namespace TorriTor
                 // loading; later ticks step LoadNextResult.
                 if (WiFiScanInProgress)
                 {
+                    // The flag is cleared before the advance, which can block for up to two
+                    // seconds, so ticks meanwhile do not advance the buffer again.
                     loadstate = NetworkLoadStates.Started;
-                    AdvanceNetworkBuffer();
                     WiFiScanInProgress = false;
+                    AdvanceNetworkBuffer();
                 }
 
                 else
@@ -354,6 +362,8 @@ namespace TorriTor
                             {
                                 loadstate = NetworkLoadStates.Finished;
                                 ScanTimer.Stop();
+                                // No network was found, so the empty reply is not listed.
+                                break;
                             }
 
                             //now see if we have found a duplicate network
@@ -711,9 +721,8 @@ namespace TorriTor
                 
                 JsonDeviceTypes t = JsonConvert.DeserializeObject<JsonDeviceTypes>(devs);
                 AvailibleDevices.Clear();
+                DeviceTypes.Clear();
                 
-                // DeviceTypes is never cleared here, so repeated connections append duplicates to
-                // it.
                 foreach (var s in t.devs)
                 {
                     DeviceTypes.Add(s);
@@ -1038,12 +1047,16 @@ namespace TorriTor
                             System.Threading.Thread.Sleep(3000); // wait 3 seconds so we don't try quite as often
                         }
                     }
-                    catch
+                    catch (Exception ex)
                     {
-                        // We just couldn't reconnect - usually because the driver is gone
-                        System.Threading.Thread.Sleep(10);
+                        // We just couldn't reconnect - usually because the driver is gone. The
+                        // failure is logged and the next try waits 3 seconds as well.
+                        Logging.Logger.LogMessage(ex);
+                        System.Threading.Thread.Sleep(3000);
                     }
                 }
+                if (retry == 15)
+                    Logging.Logger.LogMessage($"Device {InstanceID} - Could not reconnect after {retry} attempts", CrossCOM.Utilities.LogEventLevel.Error);
                 ReconnectInProgress = false;
             }
         }

@@ -62,12 +62,14 @@ namespace TorriTor
         {
             lock (_lockObj)
             {
-                // A new SerialPort is created only when none exists or the port name changed; an
-                // already open port returns early without reconnecting.
+                // A new SerialPort is created only when none exists or the port name changed, and
+                // the one it replaces is closed; an already open port returns early without
+                // reconnecting.
                 if (myPort == null || myPort.PortName != ComPortName)
                 {
                     Logger.LogMessage("Creating new SerialPort object", 
                         LogEventLevel.Verbose);
+                    myPort?.Dispose();
                     myPort = new SerialPort(ComPortName) {BaudRate = 115200};
                 }
 
@@ -90,12 +92,21 @@ namespace TorriTor
         }
 
         /// <summary>
-        /// On a line error both buffers are dropped, losing any partial reply in flight.
+        /// On a line error both buffers are dropped, losing any partial reply in flight. This runs
+        /// on the port's event thread, so a port that a disconnect has closed or nulled meanwhile
+        /// is left alone.
         /// </summary>
         private void MyPort_ErrorReceived(object sender, SerialErrorReceivedEventArgs e)
         {
-            myPort.DiscardInBuffer();
-            myPort.DiscardOutBuffer();  
+            try
+            {
+                myPort.DiscardInBuffer();
+                myPort.DiscardOutBuffer();  
+            }
+            catch
+            {
+                // ignored
+            }
             Logger.LogMessage("Serial Error Received. Discarding both buffers", 
                 LogEventLevel.Critical);
         }

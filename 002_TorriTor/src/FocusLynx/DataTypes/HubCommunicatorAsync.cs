@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Net;
 using System.Text;
@@ -22,11 +23,11 @@ namespace FocusLynx.DataTypes
         private const int RECEIVE_THREAD_SLEEP_TIME = 25;
 
         private Thread receiveThread;
-        private readonly Queue<FocuserManualResetEvent> pendingMoveAcks = new Queue<FocuserManualResetEvent>();
-        private readonly Queue<FocuserManualResetEvent> pendingSetAcks = new Queue<FocuserManualResetEvent>();
-        private readonly Queue<FocuserManualResetEvent> pendingHomeAcks = new Queue<FocuserManualResetEvent>();
-        private readonly Queue<FocuserManualResetEvent> pendingHaltAcks = new Queue<FocuserManualResetEvent>();
-        private readonly Queue<string> pendingCommands = new Queue<string>();
+        private readonly ConcurrentQueue<FocuserManualResetEvent> pendingMoveAcks = new ConcurrentQueue<FocuserManualResetEvent>();
+        private readonly ConcurrentQueue<FocuserManualResetEvent> pendingSetAcks = new ConcurrentQueue<FocuserManualResetEvent>();
+        private readonly ConcurrentQueue<FocuserManualResetEvent> pendingHomeAcks = new ConcurrentQueue<FocuserManualResetEvent>();
+        private readonly ConcurrentQueue<FocuserManualResetEvent> pendingHaltAcks = new ConcurrentQueue<FocuserManualResetEvent>();
+        private readonly ConcurrentQueue<string> pendingCommands = new ConcurrentQueue<string>();
         private readonly TransactionTimeoutLock statusLock1 = new TransactionTimeoutLock();
         private readonly TransactionTimeoutLock statusLock2 = new TransactionTimeoutLock();
         private readonly System.Timers.Timer refreshTimer = new System.Timers.Timer();
@@ -140,8 +141,9 @@ namespace FocusLynx.DataTypes
 
             // Only counts while auto refresh is on, because without polling the hub may
             // legitimately stay silent. With the default 100 ms interval, 21 silent ticks is about
-            // 2.1 s.
-            if (disconnectWatchdog++ >= 20)
+            // 2.1 s. Only the tick that reaches 21 gives up, so a tick that fires while that one
+            // still joins and disconnects does not do it again.
+            if (Interlocked.Increment(ref disconnectWatchdog) == 21)
             {
                 Logger.LogMessage("Receive thread detected communication timeout. Setting Hub as Disconnected...", LogEventLevel.Error);
                 exitReceiveThread = true;
@@ -172,9 +174,8 @@ namespace FocusLynx.DataTypes
                     if (timeToSendNextCommand)
                     {
                         //command sitting in the queue
-                        if (pendingCommands.Count > 0)
+                        if (pendingCommands.TryDequeue(out var sendString))
                         {
-                            var sendString = pendingCommands.Dequeue();
                             Logger.LogMessage("Now sending command: " + sendString, LogEventLevel.Verbose);
                             SendCmdString(sendString);
                             timeToSendNextCommand = false;
@@ -429,10 +430,8 @@ namespace FocusLynx.DataTypes
                         // Acks are matched in FIFO order. Waiters that already timed out are
                         // thrown away so a late ack goes to the oldest waiter still pending; a
                         // null entry stops the search.
-                        while (pendingMoveAcks.Count > 0)
+                        while (pendingMoveAcks.TryDequeue(out var e))
                         {
-                            var e = pendingMoveAcks.Dequeue();
-
                             if (e == null)
                                 break;
 
@@ -445,10 +444,8 @@ namespace FocusLynx.DataTypes
                     }
                     else if (incomingLine == "SET")
                     {
-                        while (pendingSetAcks.Count > 0)
+                        while (pendingSetAcks.TryDequeue(out var e))
                         {
-                            var e = pendingSetAcks.Dequeue();
-
                             if (e == null)
                                 break;
 
@@ -461,10 +458,8 @@ namespace FocusLynx.DataTypes
                     }
                     else if (incomingLine == "HALTED")
                     {
-                        while (pendingHaltAcks.Count > 0)
+                        while (pendingHaltAcks.TryDequeue(out var e))
                         {
-                            var e = pendingHaltAcks.Dequeue();
-
                             if (e == null)
                                 break;
 
@@ -477,10 +472,8 @@ namespace FocusLynx.DataTypes
                     }
                     else if (incomingLine == "H")
                     {
-                        while (pendingHomeAcks.Count > 0)
+                        while (pendingHomeAcks.TryDequeue(out var e))
                         {
-                            var e = pendingHomeAcks.Dequeue();
-
                             if (e == null)
                                 break;
 

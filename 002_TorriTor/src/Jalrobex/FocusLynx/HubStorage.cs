@@ -37,8 +37,14 @@ namespace Jalrobex.FocusLynx{
                 if ( KeysCache == null )
                     KeysCache = new System.Collections.Generic.List<int>();
             }
-            catch{
+            catch ( Exception ex ){
                 KeysCache = new System.Collections.Generic.List<int>();
+                // A file that is there but cannot be read is kept as it is, with only instance 0
+                // loaded, rather than overwritten below.
+                if ( System.IO.File.Exists(dataPath + instanceDataFileName) ){
+                    Logging.Logger.LogMessage(ex);
+                    KeysCache.Add(0);
+                }
             }
 
 

@@ -58,6 +58,8 @@ namespace Jalrobex.FocusLynx
         {
             callbackFunction = callback;
 
+            // The socket of the instance before is closed, which also ends its pending receive.
+            cachedClient?.Close();
             cachedClient = new UdpClient();
             cachedClient.EnableBroadcast = true;
             cachedClient.MulticastLoopback = false;
@@ -70,6 +72,7 @@ namespace Jalrobex.FocusLynx
 
         public NetworkDiscovery()
         {
+            cachedClient?.Close();
             cachedClient = new UdpClient();
             var _localEP = new IPEndPoint(IPAddress.Any, 0);
             cachedClient.EnableBroadcast = true;
@@ -147,13 +150,24 @@ namespace Jalrobex.FocusLynx
                 if (!response.Contains(DiscoveryMessage))
                 {
                     var newDevice = new DiscoveredDevice(remoteEp.Address, response);
-                    if (!CachedDevices.Contains(newDevice))
+                    // The cache is shared with the callers' threads, so every use of it locks it.
+                    lock (CachedDevices)
                     {
-                        CachedDevices.Add(newDevice);
+                        if (!CachedDevices.Contains(newDevice))
+                        {
+                            CachedDevices.Add(newDevice);
+                        }
                     }
                     // The callback fires for every reply, including repeats already in the cache.
                     callbackFunction?.Invoke(new DiscoveredDevice(remoteEp.Address, response));
                 }
+            }
+            catch (SocketException)
+            {
+                // A failed receive, such as a reset reported for an earlier send, ends only this
+                // receive: the next one is still started.
+                try { ((UdpClient)ar.AsyncState).BeginReceive(ReceiveCallback, ar.AsyncState); }
+                catch { }
             }
             catch { }
         }
@@ -164,7 +178,7 @@ namespace Jalrobex.FocusLynx
         /// </summary>
         public static void Search()
         {
-            CachedDevices.Clear();
+            lock (CachedDevices) CachedDevices.Clear();
             SendDiscoveryMessage(Encoding.ASCII.GetBytes(DiscoveryMessage));
         }
         
@@ -173,7 +187,7 @@ namespace Jalrobex.FocusLynx
         /// </summary>
         public void ClearCache()
         {
-            CachedDevices.Clear();
+            lock (CachedDevices) CachedDevices.Clear();
         }
     }
 }
