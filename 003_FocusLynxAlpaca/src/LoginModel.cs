@@ -11,7 +11,9 @@ using System.Threading.Tasks;
 
 namespace FocusLynx.Alpaca
 {
-    [AllowAnonymous]
+    // The sign-in form in the layout is rendered by the Blazor circuit, which holds no antiforgery
+    // token to post with it.
+    [AllowAnonymous, IgnoreAntiforgeryToken]
     public class LoginModel : PageModel
     {
         public string ReturnUrl { get; set; }
@@ -23,7 +25,7 @@ namespace FocusLynx.Alpaca
             _userService = userService;
         }
 
-        public async Task<IActionResult> OnGetAsync(string paramUsername, string paramPassword, string paramReturnUrl)
+        public async Task<IActionResult> OnPostAsync(string paramUsername, string paramPassword, string paramReturnUrl)
         {
             string returnUrl;
             // Only local return URLs are honoured, so the browser is never sent to another host.
@@ -79,7 +81,7 @@ namespace FocusLynx.Alpaca
                 
                 await HttpContext.SignInAsync("Cookies", new ClaimsPrincipal(claimsIdentity), authProperties);
             }
-            catch (Exception ex) { Log.Error(ex.Message); }
+            catch (Exception ex) { Log.Error("{Text:l}", ex.Message); }
             
             
             return LocalRedirect(returnUrl);

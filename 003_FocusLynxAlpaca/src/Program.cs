@@ -141,8 +141,8 @@ namespace FocusLynx.Alpaca
             }
             catch (Exception e0)
             {
-                Log.Error(e0.Message);
-                Log.Error(e0.StackTrace);
+                Log.Error("{Text:l}", e0.Message);
+                Log.Error("{Text:l}", e0.StackTrace);
             }
 
             // Reached after the host stops or after a logged failure, but not after the reset or

@@ -50,28 +50,31 @@ namespace FocusLynx.Alpaca
             // Information minimum, so lowering LoggingLevel alone does not write lower levels.
             if (messageType < LoggingLevel) return;
 
+            // The text goes in as a property of a fixed template, so braces in it are written as
+            // they are rather than read as placeholders.
+
             switch (messageType)
             {
                 case LogEventLevel.Verbose:
-                    Log.Verbose(message);
+                    Log.Verbose("{Text:l}", message);
                     break;
                 case LogEventLevel.Debug:
-                    Log.Debug(message);
+                    Log.Debug("{Text:l}", message);
                     break;
                 case LogEventLevel.Information:
-                    Log.Information(message);
+                    Log.Information("{Text:l}", message);
                     break;
                 case LogEventLevel.Warning:
-                    Log.Warning(message);
+                    Log.Warning("{Text:l}", message);
                     break;
                 case LogEventLevel.Error:
-                    Log.Error(message);
+                    Log.Error("{Text:l}", message);
                     break;
                 case LogEventLevel.Fatal:
-                    Log.Fatal(message);
+                    Log.Fatal("{Text:l}", message);
                     break;
                 default:
-                    Log.Information(message);
+                    Log.Information("{Text:l}", message);
                     break;
             }
         }
@@ -79,7 +82,7 @@ namespace FocusLynx.Alpaca
         public void LogMessage(Exception ex)
         {
             // Only the message text is written, without the stack trace.
-            Log.Error(ex.Message);
+            Log.Error("{Text:l}", ex.Message);
         }
     }
 }

@@ -39,7 +39,7 @@ namespace FocusLynx.Alpaca
             }
             catch (Exception ex)
             {
-                Log.Error(ex.Message);
+                Log.Error("{Text:l}", ex.Message);
                 // Rethrown so callers see the failure; Program catches it around its save.
                 throw;
             }
@@ -69,7 +69,7 @@ namespace FocusLynx.Alpaca
                 }
                 catch (Exception ex)
                 {
-                    Log.Error(ex.Message);
+                    Log.Error("{Text:l}", ex.Message);
                 }
             }
         }

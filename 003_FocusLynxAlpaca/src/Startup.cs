@@ -118,7 +118,7 @@ namespace FocusLynx.Alpaca
                     }
                     catch (Exception ex)
                     {
-                        Log.Error(ex.Message);
+                        Log.Error("{Text:l}", ex.Message);
                     }
                 }
                 else
@@ -142,7 +142,7 @@ namespace FocusLynx.Alpaca
                 }
                 catch (Exception e)
                 {
-                    Log.Error(e.Message);
+                    Log.Error("{Text:l}", e.Message);
                 }
             });
             appLifetime.ApplicationStopping.Register(() =>

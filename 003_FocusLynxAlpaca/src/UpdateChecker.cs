@@ -22,7 +22,7 @@ namespace FocusLynx.Alpaca
             }
             catch (Exception ex)
             {
-                Log.Error(ex.Message);
+                Log.Error("{Text:l}", ex.Message);
             }
         }
 
@@ -59,7 +59,7 @@ namespace FocusLynx.Alpaca
                 if (CurrentVersion.CompareTo(LatestVersion) < 0)
                 {
                     NewVersionAvailable = true;
-                    Log.Information("A newer version " + LatestVersion.ToString(3) + " of this software is available.");
+                    Log.Information("A newer version " + LatestVersion.ToString() + " of this software is available.");
 
                     if (NewVersionDetected != null)
                         NewVersionDetected(this, new EventArgs());
@@ -105,7 +105,7 @@ namespace FocusLynx.Alpaca
             catch (Exception ex)
             {
                 // Failures are logged only at debug level, and callers see just the false result.
-                Log.Debug(ex.Message);
+                Log.Debug("{Text:l}", ex.Message);
             }
             return false;
         }

@@ -90,6 +90,10 @@ namespace FocusLynx.Tests
         [Fact]
         public void HubsPageAddsAndRemovesHubsAndTheMenuFollows()
         {
+            foreach (var key in HubStorage.Hubs.GetKeys())
+            {
+                if (key != 0) HubStorage.RemoveInstance(key);
+            }
             var page = Page<Hubs>();
             var menuEntries = page.FindAll("li.nav-item").Count;
 
@@ -110,6 +114,9 @@ namespace FocusLynx.Tests
             Click(page, "Remove");
             Assert.False(HubStorage.Hubs.ContainsKey(first));
             page.WaitForAssertion(() => Assert.Equal(menuEntries, page.FindAll("li.nav-item").Count), Wait);
+            Change(page, ".main input[type=checkbox]", true);
+            Click(page, "Remove");
+            Assert.Contains("You cannont remove the default hub.", page.Markup);
         }
 
         [Fact]

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Net;
 using System.Net.Http;
 using System.Net.Http.Headers;
@@ -33,6 +34,15 @@ namespace FocusLynx.Tests
         {
             ServerSettings.Default.RequireAuth = false;
             base.Dispose(disposing);
+        }
+
+        private HttpResponseMessage SignIn(string user, string password)
+        {
+            var form = new FormUrlEncodedContent(new Dictionary<string, string>
+            {
+                ["paramUsername"] = user, ["paramPassword"] = password, ["paramReturnUrl"] = "/focuser/0"
+            });
+            return browser.PostAsync("login", form).Result;
         }
 
         private HttpResponseMessage CallWith(string user, string password)
@@ -75,12 +85,17 @@ namespace FocusLynx.Tests
         {
             ServerSettings.Default.RequireAuth = true;
 
-            var refused = browser.GetAsync("login?paramUsername=astro&paramPassword=cloudy&paramReturnUrl=/focuser/0").Result;
+            var refused = SignIn("astro", "cloudy");
             Assert.Equal(HttpStatusCode.Redirect, refused.StatusCode);
             Assert.Equal("/focuser/0", refused.Headers.Location.OriginalString);
             Assert.Equal(HttpStatusCode.Unauthorized, browser.GetAsync(DeviceCall).Result.StatusCode);
 
-            var signedIn = browser.GetAsync("login?paramUsername=astro&paramPassword=clear+skies&paramReturnUrl=/focuser/0").Result;
+            // The password is taken from the posted form only, never from the address.
+            browser.GetAsync("login?paramUsername=astro&paramPassword=clear+skies&paramReturnUrl=/focuser/0").Wait();
+            Assert.Empty(cookies.GetCookies(host.Client.BaseAddress));
+            Assert.Equal(HttpStatusCode.Unauthorized, browser.GetAsync(DeviceCall).Result.StatusCode);
+
+            var signedIn = SignIn("astro", "clear skies");
             Assert.Equal("/focuser/0", signedIn.Headers.Location.OriginalString);
             Assert.NotEmpty(cookies.GetCookies(host.Client.BaseAddress));
             Assert.Equal(HttpStatusCode.OK, browser.GetAsync(DeviceCall).Result.StatusCode);
@@ -98,7 +113,7 @@ namespace FocusLynx.Tests
 
             var anonymous = Page<Help>();
             Assert.DoesNotContain("Alpaca Help", anonymous.Markup);
-            Assert.Contains("action=\"login\"", anonymous.Markup);
+            Assert.Contains("method=\"post\" action=\"login\"", anonymous.Markup);
             Assert.Contains("name=\"paramUsername\"", anonymous.Markup);
             Assert.Contains("name=\"paramPassword\"", anonymous.Markup);
             Assert.Contains("name=\"paramReturnUrl\" value=\"/focuser/0\"", anonymous.Markup);

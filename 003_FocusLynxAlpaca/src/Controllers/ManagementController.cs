@@ -7,6 +7,7 @@ using ASCOM.Alpaca.Responses;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using Jalrobex.FocusLynx;
+using System.Threading;
 
 namespace FocusLynx.Alpaca.Controllers
 {
@@ -28,7 +29,7 @@ namespace FocusLynx.Alpaca.Controllers
         /// <summary>
         /// Returns the next server transaction ID
         /// </summary>
-        static uint TransactionID { get { return transactionID++; } }
+        static uint TransactionID { get { return Interlocked.Increment(ref transactionID) - 1; } }
         /// <summary>
         /// Returns the supported Alpaca API versions for this server.
         /// </summary>

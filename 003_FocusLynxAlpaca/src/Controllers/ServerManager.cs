@@ -9,6 +9,6 @@ namespace FocusLynx.Alpaca.Controllers
         /// <summary>
         /// Returns the next server transaction ID
         /// </summary>
-        internal static uint ServerTransactionID { get { return transactionID++; } }
+        internal static uint ServerTransactionID { get { return System.Threading.Interlocked.Increment(ref transactionID) - 1; } }
     }
 }

@@ -85,7 +85,7 @@ namespace FocusLynx.Alpaca.Discovery
                                     continue;
                                 }
 
-                                if (!unicast.Address.IsIPv6LinkLocal && unicast.Address != IPAddress.Parse("::1"))
+                                if (!unicast.Address.IsIPv6LinkLocal && !unicast.Address.Equals(IPAddress.Parse("::1")))
                                 {
                                     continue;
                                 }
@@ -171,7 +171,7 @@ namespace FocusLynx.Alpaca.Discovery
             }
             catch (Exception e)
             {
-                Log.Error(e.Message);
+                Log.Error("{Text:l}", e.Message);
                 // must keep discovery active.
             }
             finally
@@ -185,7 +185,7 @@ namespace FocusLynx.Alpaca.Discovery
                 }
                 catch (Exception e)
                 {
-                    Log.Error(e.Message);
+                    Log.Error("{Text:l}", e.Message);
                 }
             }
         }

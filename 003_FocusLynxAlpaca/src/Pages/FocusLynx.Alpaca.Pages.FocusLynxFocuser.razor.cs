@@ -41,24 +41,30 @@ namespace FocusLynx.Alpaca.Pages
         {
             // Settings are keyed by name plus FocuserID, so each focuser keeps its own values. For
             // example, "MoveAmount" for FocuserID 3 is stored as "MoveAmount3". An unset key reads
-            // as 100.
-            if (!settings.ContainsKey(key + FocuserID.ToString()))
+            // as 100. Connect writes them on a worker thread while the page renders, hence the lock.
+            lock (settings)
             {
-                // Default
-                return 100;
+                if (!settings.ContainsKey(key + FocuserID.ToString()))
+                {
+                    // Default
+                    return 100;
+                }
+                return settings[key + FocuserID.ToString()];
             }
-            return settings[key + FocuserID.ToString()];
         }
 
         public void SetSetting(string key, int value)
         {
-            if (!settings.ContainsKey(key + FocuserID.ToString()))
+            lock (settings)
             {
-                settings.Add(key + FocuserID.ToString(), value);
-            }
-            else
-            {
-                settings[key + FocuserID.ToString()] = value;
+                if (!settings.ContainsKey(key + FocuserID.ToString()))
+                {
+                    settings.Add(key + FocuserID.ToString(), value);
+                }
+                else
+                {
+                    settings[key + FocuserID.ToString()] = value;
+                }
             }
         }
 
@@ -120,10 +126,12 @@ namespace FocusLynx.Alpaca.Pages
 
         public async Task ConnectOrDisconnect()
         {
+            // A click while the hub call is still running is ignored, so no overlapping connect or
+            // disconnect starts; the status dot is a span, which "disabled" does not stop.
+            if (DuringConnect) return;
             try
             {
-                // DuringConnect disables both connect controls while the hub call is running, so a
-                // second click cannot start an overlapping connect or disconnect.
+                // DuringConnect disables the connect button while the hub call is running.
                 DuringConnect = true;
                 // The connect or disconnect call to the hub runs on a worker thread, so the render
                 // thread is not blocked while it waits on the device.

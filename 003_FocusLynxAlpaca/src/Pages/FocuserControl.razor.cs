@@ -37,24 +37,29 @@ namespace FocusLynx.Alpaca.Pages {
 
         /// <summary>
         /// Settings are stored under the key name with FocuserID appended, so "MoveAmount" for
-        /// focuser 3 is stored as "MoveAmount3". A key that was never set reads as 100.
+        /// focuser 3 is stored as "MoveAmount3". A key that was never set reads as 100. Connect
+        /// writes them on a pool thread while the page renders, hence the lock.
         /// </summary>
         public int GetSetting(string key) {
-            if (!settings.ContainsKey(key + FocuserID.ToString())) {
-                return 100;
+            lock (settings) {
+                if (!settings.ContainsKey(key + FocuserID.ToString())) {
+                    return 100;
+                }
+                return settings[key + FocuserID.ToString()];
             }
-            return settings[key + FocuserID.ToString()];
         }
         /// <summary>
         /// This adds the entry the first time and overwrites it after that, so a repeated set never
         /// throws on a duplicate key.
         /// </summary>
         public void SetSetting(string key, int value) {
-            if (!settings.ContainsKey(key + FocuserID.ToString())) {
-                settings.Add(key + FocuserID.ToString(), value);
-            }
-            else {
-                settings[key + FocuserID.ToString()] = value;
+            lock (settings) {
+                if (!settings.ContainsKey(key + FocuserID.ToString())) {
+                    settings.Add(key + FocuserID.ToString(), value);
+                }
+                else {
+                    settings[key + FocuserID.ToString()] = value;
+                }
             }
         }
 
@@ -408,10 +413,12 @@ namespace FocusLynx.Alpaca.Pages {
         /// </summary>
         public async Task ConnectOrDisconnect()
         {
+            // A click while the device call is still running is ignored, as the indicator is a span
+            // that "disabled" does not stop.
+            if (DuringConnect) return;
             try {
-                // This is set before the work starts so the connect button and indicator are
-                // disabled while the device call is running. The finally block clears it even if
-                // the call throws.
+                // This is set before the work starts so the connect button is disabled while the
+                // device call is running. The finally block clears it even if the call throws.
                 DuringConnect = true;
                 // The blocking device call runs on the thread pool so the render thread stays
                 // free. Connect and Disconnect already catch and toast their own errors.

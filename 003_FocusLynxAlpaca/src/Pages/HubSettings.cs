@@ -271,19 +271,25 @@ namespace FocusLynx.Alpaca.Pages
         public string GetSetting(string key)
         {
             // A missing key reads as an empty string rather than throwing, which the parsing
-            // properties rely on.
-            if (!settings.ContainsKey(key))
-                return string.Empty;
+            // properties rely on. The refresh timer writes from its own thread, hence the lock.
+            lock (settings)
+            {
+                if (!settings.ContainsKey(key))
+                    return string.Empty;
 
-            return settings[key];
+                return settings[key];
+            }
         }
 
         public void SetSetting(string key, string value)
         {
-            if (!settings.ContainsKey(key))
-                settings.Add(key, value);
+            lock (settings)
+            {
+                if (!settings.ContainsKey(key))
+                    settings.Add(key, value);
 
-            else settings[key] = value;
+                else settings[key] = value;
+            }
         }
 
         /// <summary>
@@ -671,22 +677,23 @@ namespace FocusLynx.Alpaca.Pages
         {
             get
             {
-                // Returns null for an unknown id, and every Hub member access then throws until
-                // the redirect happens.
+                // An unknown id gives the first hub, whose values the page shows until the
+                // redirect happens.
                 return HubStorage.Hubs.GetValueOrDefault(HubID);
             }
         }
 
         public async Task ConnectOrDisconnect()
         {
+            // A click while a connect or disconnect is still running is ignored.
+            if (DuringConnect) return;
             try
             {
                 // Connecting runs on a worker thread so the UI is not blocked; the flag is set
-                // there, so the disabled state may not render before the work starts.
+                // before it starts, so the buttons are disabled meanwhile.
+                DuringConnect = true;
                 await Task.Run(() =>
                 {
-                    DuringConnect = true;
-
                     if (HubConnected)
                         Disconnect();
 

@@ -157,6 +157,12 @@ namespace FocusLynx.Alpaca.Pages
                             // Selects the newest remaining non-default hub, as after adding.
                             this.SelectedHub = HubStorage.Hubs.Where(h => h.Key != 0).Last().Key;
                         }
+                        else
+                        {
+                            // With only the default hub left the list is empty, so the selection
+                            // goes back to 0 and a further Remove shows the warning.
+                            this.SelectedHub = 0;
+                        }
                     }
                     // Clears the confirmation after every attempt on a non-default hub, so each
                     // removal needs a fresh tick.

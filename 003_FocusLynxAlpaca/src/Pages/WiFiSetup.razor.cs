@@ -558,21 +558,14 @@ namespace FocusLynx.Alpaca.Pages
         {
             try
             {
-                try
-                {
-                    // An error from the reset is shown, but the rest of the method still runs.
-                    Hub.WiFiResetDefaults();
-                }
-                catch (Exception ex)
-                {
-                    DisplayError(ex.Message);
-                }
-            }
-            finally
-            {
-                // Because this is in a finally block, the success message appears even after the
-                // reset has failed.
+                // An error from the reset is shown in place of the success message, and the rest of
+                // the method still runs.
+                Hub.WiFiResetDefaults();
                 DisplaySuccess("Wi-Fi network information reset. If you wish to connect to the default Wi-Fi network, wait approximately 30 seconds for the focuser hub to reconfigure itself, then use the change the connection settings to reconnect to the hub.");
+            }
+            catch (Exception ex)
+            {
+                DisplayError(ex.Message);
             }
 
             try
@@ -585,9 +578,8 @@ namespace FocusLynx.Alpaca.Pages
                 }
                 catch (Exception ex)
                 {
-                    // This wrapped exception is not caught here. Return still runs through the
-                    // finally block, and then the exception leaves the method.
-                    throw new ApplicationException("Error Disconnecting While Resetting", ex);
+                    // Shown as an error; Return still runs through the finally block.
+                    DisplayError("Error Disconnecting While Resetting. " + ex.Message);
                 }
             }
             finally
