@@ -19,8 +19,7 @@ namespace CrossCOM.Utilities
             // stored key throws NullReferenceException.
             foreach (KeyValuePair<TKey, TValue> kvp in this)
             {
-                bool Compare = kvp.Key.Equals(Key);
-                if (Compare)
+                if (kvp.Key.Equals(Key))
                 {
                     return kvp.Value;
                 }
@@ -28,8 +27,7 @@ namespace CrossCOM.Utilities
             // if we couldn't find a match return the first item
             if (this.Count > 0)
             {
-                KeyValuePair<TKey, TValue> kvp = this.First();
-                return kvp.Value;
+                return this.First().Value;
             }
             throw new KeyNotFoundException("Key not found");
         }

@@ -108,8 +108,7 @@ namespace Jalrobex.Cross.Utilities
 
                 using (TextReader s = new StringReader(xml))
                 {
-                    var serializationType = typeof(T);
-                    var serializer = new XmlSerializer(serializationType);
+                    var serializer = new XmlSerializer(typeof(T));
                     // The second reader also has no resolver, so the serializer's pass does not
                     // resolve external references either.
                     using (XmlReader reader = new XmlTextReader(s) { XmlResolver = null })
