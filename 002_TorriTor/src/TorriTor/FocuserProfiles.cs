@@ -54,7 +54,7 @@ namespace TorriTor
             FocuserTypes.Clear();
             Focusers.Clear();
             //Profile 0
-            FocuserType focuserType_0 =
+            FocuserType noDevice =
                 new FocuserType(
                     NoDeviceType,
                     "No Device",
@@ -62,10 +62,10 @@ namespace TorriTor
                     "No Device",
                     MadeBy.None,
                     Mode.None);
-            FocuserTypes.Add(focuserType_0);
+            FocuserTypes.Add(noDevice);
 
             //Profile 1
-            FocuserType focuserType_1 =
+            FocuserType tcfLynx2 =
                 new FocuserType(
                     "OA",
                     "TCF-Lynx 2\"",
@@ -73,10 +73,10 @@ namespace TorriTor
                     "Jalrobex TCF-Lynx 2\"",
                     MadeBy.Jalrobex,
                     Mode.None);
-            FocuserTypes.Add(focuserType_1);
+            FocuserTypes.Add(tcfLynx2);
 
             //Profile 2
-            FocuserType focuserType_2 =
+            FocuserType tcfLynx3 =
                 new FocuserType(
                     "OB",
                     "TCF-Lynx 3\"",
@@ -84,10 +84,10 @@ namespace TorriTor
                     "Jalrobex TCF-Lynx 3\"",
                     MadeBy.Jalrobex,
                     Mode.None);
-            FocuserTypes.Add(focuserType_2);
+            FocuserTypes.Add(tcfLynx3);
 
             //Profile 3
-            FocuserType focuserType_3 =
+            FocuserType tcfLynxLongTravel =
                 new FocuserType(
                     "OC",
                     "TCF-Lynx LT",
@@ -95,10 +95,10 @@ namespace TorriTor
                     "Jalrobex TCF-Lynx Long Travel",
                     MadeBy.Jalrobex,
                     Mode.None);
-            FocuserTypes.Add(focuserType_3);
+            FocuserTypes.Add(tcfLynxLongTravel);
 
             //Profile 4
-            FocuserType focuserType_4 =
+            FocuserType fastFocus =
                 new FocuserType(
                     "OD",
                     "Fast Focus",
@@ -106,10 +106,10 @@ namespace TorriTor
                     "Jalrobex Fast Focus (SMFS)",
                     MadeBy.Jalrobex,
                     Mode.None);
-            FocuserTypes.Add(focuserType_4);
+            FocuserTypes.Add(fastFocus);
 
             //Profile 5
-            FocuserType focuserType_5 =
+            FocuserType leoHiSpeed =
                 new FocuserType(
                     "OI",
                     "TCF-LEO Hi-Speed",
@@ -119,7 +119,7 @@ namespace TorriTor
                     Mode.HiSpeed);
             // Hi-Torque is added before Hi-Speed, the reverse of the creation order. Consumers see
             // the FocuserTypes list in this order.
-            FocuserType focuserType_6 =
+            FocuserType leoHiTorque =
                 new FocuserType(
                     "OJ",
                     "TCF-LEO Hi-Torque",
@@ -127,11 +127,11 @@ namespace TorriTor
                     "Jalrobex low profile LEO focuser in Hi-Torque mode",
                     MadeBy.Jalrobex,
                     Mode.HiTorque);
-            FocuserTypes.Add(focuserType_6);
-            FocuserTypes.Add(focuserType_5);
+            FocuserTypes.Add(leoHiTorque);
+            FocuserTypes.Add(leoHiSpeed);
 
             //Profile 6
-            FocuserType focuserType_7 =
+            FocuserType sagittaOag =
                 new FocuserType(
                     "OK",
                     "Sagitta OAG",
@@ -139,10 +139,10 @@ namespace TorriTor
                     "Jalrobex Sagitta OAG and Focuser",
                     MadeBy.Jalrobex,
                     Mode.None);
-            FocuserTypes.Add(focuserType_7);
+            FocuserTypes.Add(sagittaOag);
 
             //Profile 7
-            FocuserType focuserType_8 =
+            FocuserType quickSyncHiTorque =
                 new FocuserType(
                     "FA",
                     "QuickSync Hi-Torque",
@@ -150,7 +150,7 @@ namespace TorriTor
                     "Jalrobex QuickSync FT motor in High Torque mode",
                     MadeBy.Jalrobex,
                     Mode.HiTorque);
-            FocuserType focuserType_9 =
+            FocuserType quickSyncHiSpeed =
                 new FocuserType(
                     "FB",
                     "QuickSync Hi-Speed",
@@ -160,8 +160,8 @@ namespace TorriTor
                     Mode.HiSpeed);
             // The QuickSync pair is added Hi-Torque first, which matches the group order used in
             // Focusers.
-            FocuserTypes.Add(focuserType_8);
-            FocuserTypes.Add(focuserType_9);
+            FocuserTypes.Add(quickSyncHiTorque);
+            FocuserTypes.Add(quickSyncHiSpeed);
 
             //Profile 8
             FocuserTypes.Add(
@@ -169,7 +169,7 @@ namespace TorriTor
                 "Jalrobex DirectSync motor for StellarVue Focuser", MadeBy.Jalrobex, Mode.None));
 
             //Profile 9
-            FocuserType focuserType_11 =
+            FocuserType directSyncHiTorque =
                 new FocuserType(
                     "FD",
                     "DirectSync Hi-Torque",
@@ -177,7 +177,7 @@ namespace TorriTor
                     "Jalrobex DirectSync motor in High Torque mode",
                     MadeBy.Jalrobex,
                     Mode.HiTorque);
-            FocuserType focuserType_12 =
+            FocuserType directSyncHiSpeed =
                 new FocuserType(
                     "FF",
                     "DirectSync Hi-Speed",
@@ -185,11 +185,11 @@ namespace TorriTor
                     "Jalrobex DirectSync motor in High Speed mode",
                     MadeBy.Jalrobex,
                     Mode.HiSpeed);
-            FocuserTypes.Add(focuserType_11);
-            FocuserTypes.Add(focuserType_12);
+            FocuserTypes.Add(directSyncHiTorque);
+            FocuserTypes.Add(directSyncHiSpeed);
 
             //Profile 10
-            FocuserType focuserType_13 =
+            FocuserType microTouchHiSpeed =
                 new FocuserType(
                     "SO",
                     "Microtouch MSM Hi-Speed",
@@ -197,7 +197,7 @@ namespace TorriTor
                     "Starlight Instruments MicroTouch MSM unipolar motor in High Speed mode",
                     MadeBy.Starlight,
                     Mode.HiSpeed);
-            FocuserType focuserType_14 =
+            FocuserType microTouchHiTorque =
                 new FocuserType(
                     "SP",
                     "Microtouch MSM Hi-Torque",
@@ -205,8 +205,8 @@ namespace TorriTor
                     "Starlight Instruments MicroTouch MSM unipolar motor in High Torque mode",
                     MadeBy.Starlight,
                     Mode.HiTorque);
-            FocuserTypes.Add(focuserType_14);
-            FocuserTypes.Add(focuserType_13);
+            FocuserTypes.Add(microTouchHiTorque);
+            FocuserTypes.Add(microTouchHiSpeed);
 
             //Profile 11
             FocuserTypes.Add(
@@ -219,7 +219,7 @@ namespace TorriTor
                 "Starlight Instruments Posi-Drive Motor System", MadeBy.Starlight, Mode.None));
 
             //Profile 13
-            FocuserType focuserType_15 =
+            FocuserType unipolar =
                 new FocuserType(
                     "RA",
                     "Unipolar Focuser Motor",
@@ -229,7 +229,7 @@ namespace TorriTor
                     Mode.None);
 
             //Profile 14&15
-            FocuserType focuserType_16 =
+            FocuserType radianHiSpeed =
                 new FocuserType(
                     "RS",
                     "Radian Hi-Speed",
@@ -237,7 +237,7 @@ namespace TorriTor
                     "Radian Telescopes Focuser in High Speed mode",
                     MadeBy.Radian,
                     Mode.HiSpeed);
-            FocuserType focuserType_17 =
+            FocuserType radianHiTorque =
                 new FocuserType(
                     "RT",
                     "Radian Hi-Torque",
@@ -245,11 +245,11 @@ namespace TorriTor
                     "Radian Telescopes Focuser in High Torque mode",
                     MadeBy.Radian,
                     Mode.HiTorque);
-            FocuserTypes.Add(focuserType_16);
-            FocuserTypes.Add(focuserType_17);
+            FocuserTypes.Add(radianHiSpeed);
+            FocuserTypes.Add(radianHiTorque);
             // The unipolar "RA" type is added after the two Radian types, even though it is
             // numbered earlier.
-            FocuserTypes.Add(focuserType_15);
+            FocuserTypes.Add(unipolar);
 
             //Profile 16
             FocuserTypes.Add(
@@ -267,9 +267,9 @@ namespace TorriTor
             // its group.
             Focusers.Add(
                 new SelectableFocuser(
-                    focuserType_0.LongDescription,
-                    focuserType_0,
-                    new List<FocuserType>() { focuserType_0 },
+                    noDevice.LongDescription,
+                    noDevice,
+                    new List<FocuserType>() { noDevice },
                     "No motor configuration, the controller will not allow this device to move."));
 
             // This entry and the entries below reference local FocuserType objects. The "FC",
@@ -278,66 +278,66 @@ namespace TorriTor
             Focusers.Add(
                 new SelectableFocuser(
                     "DirectSync / Posi-Drive motor.",
-                    focuserType_11,
-                    new List<FocuserType>() { focuserType_11, focuserType_12 },
+                    directSyncHiTorque,
+                    new List<FocuserType>() { directSyncHiTorque, directSyncHiSpeed },
                     "Works with Jalrobex DirecSync and Starlight PDMS motors."));
             Focusers.Add(
                 new SelectableFocuser(
                     "QuickSync / HSM motor.",
-                    focuserType_8,
-                    new List<FocuserType>() { focuserType_8, focuserType_9 },
+                    quickSyncHiTorque,
+                    new List<FocuserType>() { quickSyncHiTorque, quickSyncHiSpeed },
                     "Works with Jalrobex QuickSync and Starlight motors."));
             Focusers.Add(
                 new SelectableFocuser(
                     "Fast Focus for C11 / C14",
-                    focuserType_4,
-                    new List<FocuserType>() { focuserType_4 },
+                    fastFocus,
+                    new List<FocuserType>() { fastFocus },
                     ""));
             // The group lists Hi-Torque first, matching the default type.
             Focusers.Add(
                 new SelectableFocuser(
                     "TCF-Leo low profile focuser.",
-                    focuserType_6,
-                    new List<FocuserType>() { focuserType_6, focuserType_5 },
+                    leoHiTorque,
+                    new List<FocuserType>() { leoHiTorque, leoHiSpeed },
                     ""));
             Focusers.Add(
                 new SelectableFocuser(
                     "Sagitta OAG focuser motor",
-                    focuserType_7,
-                    new List<FocuserType>() { focuserType_7 },
+                    sagittaOag,
+                    new List<FocuserType>() { sagittaOag },
                     ""));
             // The display name comes from Description here, while the "No Device" and unipolar
             // entries use LongDescription.
             Focusers.Add(
                 new SelectableFocuser(
-                    focuserType_1.Description,
-                    focuserType_1,
-                    new List<FocuserType>() { focuserType_1 },
+                    tcfLynx2.Description,
+                    tcfLynx2,
+                    new List<FocuserType>() { tcfLynx2 },
                     ""));
             Focusers.Add(
                 new SelectableFocuser(
-                    focuserType_2.Description,
-                    focuserType_2,
-                    new List<FocuserType>() { focuserType_2 },
+                    tcfLynx3.Description,
+                    tcfLynx3,
+                    new List<FocuserType>() { tcfLynx3 },
                     ""));
             Focusers.Add(
                 new SelectableFocuser(
                     "FeatherTouch Microtouch MSM",
-                    focuserType_14,
-                    new List<FocuserType>() { focuserType_14, focuserType_13 },
+                    microTouchHiTorque,
+                    new List<FocuserType>() { microTouchHiTorque, microTouchHiSpeed },
                     ""));            
             Focusers.Add(
                 new SelectableFocuser(
-                    focuserType_15.LongDescription,
-                    focuserType_15,
-                    new List<FocuserType>() { focuserType_15 },
+                    unipolar.LongDescription,
+                    unipolar,
+                    new List<FocuserType>() { unipolar },
                     ""));
             // Radian defaults to Hi-Torque, although Hi-Speed was added to FocuserTypes first.
             Focusers.Add(
                 new SelectableFocuser(
                     "Radian Telescopes Focuser",
-                    focuserType_17,
-                    new List<FocuserType>() { focuserType_17, focuserType_16 },
+                    radianHiTorque,
+                    new List<FocuserType>() { radianHiTorque, radianHiSpeed },
                     ""));
         }
 

@@ -336,15 +336,15 @@ namespace FocusLynx.DataTypes
                         return;
                     }
 
-                    string Status_token = "STATUS";
-                    if (incomingLine.Contains(Status_token))
+                    string statusToken = "STATUS";
+                    if (incomingLine.Contains(statusToken))
                     {
                         // Only "STATUS" followed by exactly one character is a header, for example
                         // "STATUS1"; any longer line that contains the token is discarded.
-                        if (incomingLine.Length != Status_token.Length+1)
+                        if (incomingLine.Length != statusToken.Length+1)
                             return;
 
-                        char ch = incomingLine[Status_token.Length];
+                        char ch = incomingLine[statusToken.Length];
                         if (!int.TryParse(ch.ToString(), out int statusNumber))
                             return;
 
@@ -369,13 +369,13 @@ namespace FocusLynx.DataTypes
                         break;
                     }
 
-                    string Config_token = "CONFIG";
-                    if (incomingLine.Contains(Config_token))
+                    string configToken = "CONFIG";
+                    if (incomingLine.Contains(configToken))
                     {
-                        if (incomingLine.Length != Config_token.Length + 1)
+                        if (incomingLine.Length != configToken.Length + 1)
                             return;
 
-                        char ch = incomingLine[Config_token.Length];
+                        char ch = incomingLine[configToken.Length];
                         if (!int.TryParse(ch.ToString(), out int configNumber))
                             return;
 
