@@ -31,7 +31,7 @@ namespace TorriTor
 
         private HubRev3 myHub;
 
-        private const string set_Nickname_Key = "Nickname-";
+        private const string NicknameKey = "Nickname-";
 
         /// <summary>
         /// This is the list reported by SupportedActions. Action decides what is actually handled.
@@ -133,7 +133,7 @@ namespace TorriTor
             try
             {
                 // A missing stored nickname is ignored. The first config read fills it in.
-                LastFocuserConfig.Nickname = myHub.SettingsStorage.GetSetting(set_Nickname_Key + FocuserNumber);
+                LastFocuserConfig.Nickname = myHub.SettingsStorage.GetSetting(NicknameKey + FocuserNumber);
             }
             catch
             { }
@@ -687,15 +687,15 @@ namespace TorriTor
                 case "SetTempCoeffName":
                     VerifyConnected();
                     // param passed is the index char then a | delimiter then the text to name it.
-                    string[] parameterss = actionParameters.Split('|');
-                    if (parameterss.Length != 2)
+                    string[] nameParameters = actionParameters.Split('|');
+                    if (nameParameters.Length != 2)
                     {
-                        throw new ArgumentOutOfRangeException("The SetTempCoeffName action requires exactly two parameters for (1)Mode and (2)New Name delimited by the | character." + parameterss.Length + " parameters were received.");
+                        throw new ArgumentOutOfRangeException("The SetTempCoeffName action requires exactly two parameters for (1)Mode and (2)New Name delimited by the | character." + nameParameters.Length + " parameters were received.");
                     }
                     else
                     {
-                        char index = parameterss[0][0];
-                        this.SetTempCoeffName(index, parameterss[1]);
+                        char index = nameParameters[0][0];
+                        this.SetTempCoeffName(index, nameParameters[1]);
 
                     }
                     break;
@@ -920,15 +920,15 @@ namespace TorriTor
                 case "SetTempCompIntercept":
                     VerifyConnected();
                     // param passed is the temp coefficient char then a | delimiter then the new value.
-                    string[] paramss = actionParameters.Split('|');
-                    if (paramss.Length != 2)
+                    string[] interceptParameters = actionParameters.Split('|');
+                    if (interceptParameters.Length != 2)
                     {
-                        throw new ArgumentOutOfRangeException("The SetTempCoeffValue action requires exactly two parameters for (1)Mode and (2)New Value delimited by the | character." + paramss.Length + " parameters were received.");
+                        throw new ArgumentOutOfRangeException("The SetTempCoeffValue action requires exactly two parameters for (1)Mode and (2)New Value delimited by the | character." + interceptParameters.Length + " parameters were received.");
                     }
                     else
                     {
-                        char coeff = paramss[0][0];
-                        if (!int.TryParse(paramss[1], out int val)) throw new ArgumentOutOfRangeException("The SetTempCoeffvalue action expects a valid integer for its second parameter. " + paramss[1] + " was received");
+                        char coeff = interceptParameters[0][0];
+                        if (!int.TryParse(interceptParameters[1], out int val)) throw new ArgumentOutOfRangeException("The SetTempCoeffvalue action expects a valid integer for its second parameter. " + interceptParameters[1] + " was received");
                         this.SetTempCompIntercept(coeff, val);
                     }
                     break;
@@ -1568,7 +1568,7 @@ namespace TorriTor
                     // config arrives.
                     if (this.LastFocuserConfig.Nickname != newConfig.Nickname)
                     {
-                        myHub.SettingsStorage.SetSetting(set_Nickname_Key + this.FocuserNumber, newConfig.Nickname);
+                        myHub.SettingsStorage.SetSetting(NicknameKey + this.FocuserNumber, newConfig.Nickname);
                     }
                 }
                 catch

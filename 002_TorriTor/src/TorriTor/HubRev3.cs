@@ -371,7 +371,7 @@ namespace TorriTor
                             {//means we did not find a match, so add to the list
                                 FoundNetworks.Add(LastWiFiScanResult);
                                 //note how many total networks since this is the first item in the response
-                                foundnetworks = LastWiFiScanResult.FoundNetworkCount;
+                                foundNetworkCount = LastWiFiScanResult.FoundNetworkCount;
                             }
 
                             //go to next
@@ -382,7 +382,7 @@ namespace TorriTor
                     case NetworkLoadStates.LoadNext:
 
                         //check the buffer to see if we have accounted for all the networks
-                        if (FoundNetworks.Count < foundnetworks)
+                        if (FoundNetworks.Count < foundNetworkCount)
                         {
 
 
@@ -415,7 +415,7 @@ namespace TorriTor
         private NetworkLoadStates loadstate = NetworkLoadStates.Finished;
         private DateTime ScanStartTime { get; set; }
         private bool WiFiScanInProgress { get; set; }
-        private volatile int foundnetworks = 99;
+        private volatile int foundNetworkCount = 99;
 
         public bool WiFiScanComplete
         {
@@ -655,12 +655,12 @@ namespace TorriTor
         /// <param name="cmd">The command to send</param>
         /// <param name="resp">The type of command - SET or GET</param>
         /// <param name="purpose">The purpose of the command for better understanding</param>
-        /// <param name="CMD_RESPONSE_TIMEOUT">The response time out</param>
-        internal void SendCommand(string cmd, CmdResponseOptions resp, string purpose, int CMD_RESPONSE_TIMEOUT = 2000)
+        /// <param name="responseTimeout">The response time out</param>
+        internal void SendCommand(string cmd, CmdResponseOptions resp, string purpose, int responseTimeout = 2000)
         {
             FocuserManualResetEvent waiter = new FocuserManualResetEvent(resp);
             focuserCommunicator.SendString(cmd, waiter);
-            if (waiter.WaitOne(CMD_RESPONSE_TIMEOUT)) ClearTimeoutCount();
+            if (waiter.WaitOne(responseTimeout)) ClearTimeoutCount();
             else { waiter.SetTimeoutOccurred(); HandleTimeoutEvent(); }
         }
 
