@@ -36,7 +36,7 @@ namespace TorriTor
             Logger.LogMessage("Creating New TCP socket object", LogEventLevel.Verbose);
             // A ReceiveTimeout of 0 means reads do not time out.
             mySocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp) 
-            { ReceiveTimeout = ( 0 ) };
+            { ReceiveTimeout = 0 };
 
             Logger.LogMessage("Attempting to endpoint: IP Address: "  + EthernetEndPoint.Address + " and port: " + EthernetEndPoint.Port, LogEventLevel.Verbose);
 

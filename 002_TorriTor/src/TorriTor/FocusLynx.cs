@@ -251,7 +251,6 @@ namespace TorriTor
             // ArgumentOutOfRangeException.
             int startIdx = 11;
             int i = 0;
-            string temp = "";
             // A fixed invariant format so the WEP key index parses the same whatever the machine's
             // culture is.
             NumberFormatInfo provider = new NumberFormatInfo
@@ -264,10 +263,9 @@ namespace TorriTor
 
             // Lines are read strictly in the order the hub sends them, and i only moves forward,
             // so any line added or removed in the reply shifts every field after it.
-            temp = data[i++].Substring(startIdx);
             // Version needs at least a major and minor part, so a value such as "1.0.8" works but
             // a bare "1" throws.
-            HubFirmwareVersion = new Version(temp);
+            HubFirmwareVersion = new Version(data[i++].Substring(startIdx));
 
             // Only "1" means asleep; any other text, including an empty value, reads as awake.
             IsInSleepMode = data[i++].Substring(startIdx) == "1";
@@ -303,8 +301,7 @@ namespace TorriTor
             {
                 // The Wi-Fi module version is parsed the same way as the hub version and throws on
                 // the same malformed input.
-                temp = data[i++].Substring(startIdx);
-                WiFiFirmwareVersion = new Version(temp);
+                WiFiFirmwareVersion = new Version(data[i++].Substring(startIdx));
 
                 WifiModFirmwareVersionOk = data[i++].Substring(startIdx) == "1";
 

@@ -745,8 +745,7 @@ namespace TorriTor
                 case "GetBacklashCompSteps":
                     {
                         VerifyConnected();
-                        uint steps = this.BacklashCompSteps;
-                        return steps.ToString();
+                        return this.BacklashCompSteps.ToString();
                     }
 
                 case "SetBacklashCompSteps":
@@ -1025,7 +1024,7 @@ namespace TorriTor
         /// </summary>
         public void Center()
         {
-            if (DeviceType == "ZZ") throw new InvalidOperationException("Cannot move with an unknown device type. Set your device type in the Setup Dialog");
+            if (DeviceType == FocuserProfiles.NoDeviceType) throw new InvalidOperationException("Cannot move with an unknown device type. Set your device type in the Setup Dialog");
             string command = (focuserNumber == TorriTor.FocuserNumber.ONE) ? "<F1CENTER>" : "<F2CENTER>";
             try
             {
@@ -1033,7 +1032,7 @@ namespace TorriTor
                 myHub.SendCommand(command, manualResetEvent);
                 // This uses the same 2000 ms acknowledgement pattern as MoveAbsolute. A timeout is
                 // passed to the hub and does not throw here.
-                if (manualResetEvent.WaitOne(2000))
+                if (manualResetEvent.WaitOne(HubRev3.CMD_RESPONSE_TIMEOUT))
                 {
                     myHub.ClearTimeoutCount();
                 }
@@ -1264,7 +1263,7 @@ namespace TorriTor
                 myHub.SendCommand(command, manualResetEvent);
                 // A halt is acknowledged with a HALTED response. A missing acknowledgement within
                 // 2000 ms is counted as a hub timeout, not an error.
-                if (manualResetEvent.WaitOne(2000))
+                if (manualResetEvent.WaitOne(HubRev3.CMD_RESPONSE_TIMEOUT))
                 {
                     myHub.ClearTimeoutCount();
                 }
@@ -1296,7 +1295,7 @@ namespace TorriTor
                     myHub.SendCommand(command, manualResetEvent);
                     // Only the acknowledgement of the home command is awaited, not the end of
                     // homing. Use IsHoming or IsHomed to follow progress.
-                    if (manualResetEvent.WaitOne(2000))
+                    if (manualResetEvent.WaitOne(HubRev3.CMD_RESPONSE_TIMEOUT))
                     {
                         myHub.ClearTimeoutCount();
                     }
@@ -1340,7 +1339,7 @@ namespace TorriTor
             }
 
             // "ZZ" is the unknown device type. Moving is refused until a real type is set.
-            if (DeviceType == "ZZ") throw new InvalidOperationException("Cannot move with an unknown device type. Set your device type in the Setup Dialog");
+            if (DeviceType == FocuserProfiles.NoDeviceType) throw new InvalidOperationException("Cannot move with an unknown device type. Set your device type in the Setup Dialog");
             string command;
             if (focuserNumber == TorriTor.FocuserNumber.ONE) command = "<F1MA";
             else command = "<F2MA";
@@ -1355,7 +1354,7 @@ namespace TorriTor
                 // This waits up to 2000 ms for the move acknowledgement. On success the hub's
                 // timeout count is cleared. On failure the event is marked as timed out and the
                 // hub handles the timeout, and IsMoving is left unchanged.
-                if (manualResetEvent.WaitOne(2000))
+                if (manualResetEvent.WaitOne(HubRev3.CMD_RESPONSE_TIMEOUT))
                 {
                     myHub.ClearTimeoutCount();
                     // This is set only after the hub acknowledges the move. It makes IsMoving read
@@ -1521,8 +1520,7 @@ namespace TorriTor
 
             // Values from -32766 to 32766 are accepted. Anything outside that range is rejected
             // before any command is sent.
-            bool IntAOutOfRange = value < -32766 || value > 32766;
-            if(IntAOutOfRange)
+            if(value < -32766 || value > 32766)
             {
                 throw new ArgumentOutOfRangeException("In order for Temperature Compensation at Start auto focus feature to function the intercept (the focuser position at 0C) must fall between -32766 and 32766. Regular temperature compensation is unaffected. The intercept value of " + value + " was received.");
             }
@@ -1608,8 +1606,7 @@ namespace TorriTor
 
             try
             {
-                FocuserStatus newStatus = new FocuserStatus(dataLines);
-                LastFocuserStatus = newStatus;
+                LastFocuserStatus = new FocuserStatus(dataLines);
             }
             catch (Exception ex)
             {
@@ -1638,8 +1635,7 @@ namespace TorriTor
 
             try
             {
-                FocuserTempComp newStatus = new FocuserTempComp(dataLines);
-                LastFocuserTempComp = newStatus;
+                LastFocuserTempComp = new FocuserTempComp(dataLines);
             }
             catch(Exception ex)
             {
@@ -1776,7 +1772,7 @@ namespace TorriTor
         private void SetTempCompEnabled(bool enabled)
         {
             // Turning compensation off is always allowed. Turning it on needs a known device type.
-            if ((DeviceType == "ZZ") & enabled) throw new InvalidOperationException("Cannot turn temperature compensation on with an unknown device type. Set your device type in the Setup Dialog");
+            if ((DeviceType == FocuserProfiles.NoDeviceType) & enabled) throw new InvalidOperationException("Cannot turn temperature compensation on with an unknown device type. Set your device type in the Setup Dialog");
             string command;
             if (focuserNumber == TorriTor.FocuserNumber.ONE) command = "<F1SCTE";
             else command = "<F2SCTE";

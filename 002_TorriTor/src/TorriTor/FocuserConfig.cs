@@ -154,7 +154,7 @@ namespace TorriTor
             // FocuserProfiles.NoDeviceType, so it maps to the "No Device" profile.
             if(DeviceType == String.Empty)
             {
-                DeviceType = "ZZ";
+                DeviceType = FocuserProfiles.NoDeviceType;
             }
             // Only the exact text "1" counts as enabled. FocuserStatus uses Contains("1") instead,
             // so the two classes read flags differently.

@@ -103,7 +103,6 @@ namespace TorriTor
         internal FocuserStatus(List<string> data)
         {
             DataParser dp = new DataParser(data, " = ");
-            string temp = "";
             System.Globalization.NumberFormatInfo ni =
                 new System.Globalization.NumberFormatInfo();
             ni.NegativeSign = "-";
@@ -111,7 +110,7 @@ namespace TorriTor
             ni.NumberDecimalSeparator = ".";
             ni.NumberGroupSeparator = ",";
             // The key keeps its trailing space.
-            temp = dp.GetDataFromKey("Temp(C) ");
+            string temp = dp.GetDataFromKey("Temp(C) ");
             // "NP" anywhere in the reading means no probe reading. The value -274.0 is below
             // absolute zero, so it cannot be mistaken for a real temperature. Even then, the probe
             // flag is still taken from the device.

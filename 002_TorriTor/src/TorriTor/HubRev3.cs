@@ -46,10 +46,10 @@ namespace TorriTor
             get { return connectionMethod; }
             set
             {
-                Logging.Logger.LogMessage($"Setting Connection method to {value.ToString()}", CrossCOM.Utilities.LogEventLevel.Info);
+                Logging.Logger.LogMessage($"Setting Connection method to {value.ToString()}", LogEventLevel.Info);
                 if (value == connectionMethod)
                 {
-                    Logging.Logger.LogMessage($"New connection method was same as current connection method. No action taken.", CrossCOM.Utilities.LogEventLevel.Info);
+                    Logging.Logger.LogMessage($"New connection method was same as current connection method. No action taken.", LogEventLevel.Info);
                     return;
 
                 }
@@ -170,7 +170,7 @@ namespace TorriTor
             set
             {
                 if (focuserCommunicator.IsConnected) throw new InvalidOperationException("You cannot change the COM Port Name while the hub is connected.");
-                Logging.Logger.LogMessage($"Setting COM Port to {value} and storing in profile.", CrossCOM.Utilities.LogEventLevel.Info);
+                Logging.Logger.LogMessage($"Setting COM Port to {value} and storing in profile.", LogEventLevel.Info);
                 focuserCommunicator.ComPortName = value;
                 try
                 {
@@ -206,16 +206,14 @@ namespace TorriTor
             ScanStartTime = DateTime.Now;
             ScanTimer.Start();
             FoundNetworks.Clear();
-            string cmd = "<F1";
-            cmd += "WIFISCAN>";
+            string cmd = "<F1WIFISCAN>";
             SendCommand(cmd, CmdResponseOptions.SET, "requesting a WiFi scan", CMD_RESPONSE_TIMEOUT);
 
         }
 
         public void AdvanceNetworkBuffer()
         {
-            string cmd = "<F1";
-            cmd += "LOADNET>";
+            string cmd = "<F1LOADNET>";
             SendCommand(cmd, CmdResponseOptions.SET, "requesting loading the next scan into the buffer", CMD_RESPONSE_TIMEOUT);
 
         }
@@ -226,8 +224,7 @@ namespace TorriTor
         /// </summary>
         public void GetTheBufferedNetwork()
         {
-            string cmd = "<F1";
-            cmd += "GETNET>";
+            string cmd = "<F1GETNET>";
             ScanLocked = true;
             focuserCommunicator.SendString(cmd, null);
 
@@ -491,7 +488,7 @@ namespace TorriTor
             
             SettingsStorage = provider;
 
-            Logging.Logger.LogMessage($"Constructing device {InstanceID} class.", CrossCOM.Utilities.LogEventLevel.Info);
+            Logging.Logger.LogMessage($"Constructing device {InstanceID} class.", LogEventLevel.Info);
 
             string savedConnMeth = SettingsStorage.GetSetting(pConnMeth);
             try
@@ -525,7 +522,7 @@ namespace TorriTor
             //kick off the network scan
             try
             {
-                var scanner = new NetworkDiscovery();
+                new NetworkDiscovery();
             }
             catch (Exception exception)
             {
@@ -559,7 +556,7 @@ namespace TorriTor
                     focuserCommunicator.Status2Received -= Focuser2.ParseStatusData;
                     focuserCommunicator.TempComp1Received -= Focuser1.ParseTempCompData;
                     focuserCommunicator.TempComp2Received -= Focuser2.ParseTempCompData;
-                    Logging.Logger.LogMessage($"Successfully removed event listeners for device {InstanceID}", CrossCOM.Utilities.LogEventLevel.Info);
+                    Logging.Logger.LogMessage($"Successfully removed event listeners for device {InstanceID}", LogEventLevel.Info);
                 }
 
             }
@@ -590,17 +587,11 @@ namespace TorriTor
                     focuserCommunicator = new SerialCommunicatorAsync(comPort, Logging.Logger);
                     break;
                 case ConnectionMethods.WiredEthernet:
-                    {
-                        string port = pWiredEthPort;
-                        focuserCommunicator = new EthernetCommunicatorAsync(ipAddr, port, Logging.Logger);
-                        break;
-                    }
+                    focuserCommunicator = new EthernetCommunicatorAsync(ipAddr, pWiredEthPort, Logging.Logger);
+                    break;
                 case ConnectionMethods.WiFi:
-                    {
-                        string port = pWiFiEthPort;
-                        focuserCommunicator = new EthernetCommunicatorAsync(ipAddr, port, Logging.Logger);
-                        break;
-                    }
+                    focuserCommunicator = new EthernetCommunicatorAsync(ipAddr, pWiFiEthPort, Logging.Logger);
+                    break;
             }
             
             focuserCommunicator.HubInfoReceived += ParseHubInfo;
@@ -617,7 +608,7 @@ namespace TorriTor
             focuserCommunicator.TempComp1Received += Focuser1.ParseTempCompData;
             focuserCommunicator.TempComp2Received += Focuser2.ParseTempCompData;
 
-            Logging.Logger.LogMessage($"Successfully added event listeners for device {InstanceID}", CrossCOM.Utilities.LogEventLevel.Info);
+            Logging.Logger.LogMessage($"Successfully added event listeners for device {InstanceID}", LogEventLevel.Info);
         }
 
         #endregion
@@ -628,7 +619,7 @@ namespace TorriTor
         internal void HandleTimeoutEvent()
         {
 
-            Logging.Logger.LogMessage($"A timeout event occurred.", CrossCOM.Utilities.LogEventLevel.Major);
+            Logging.Logger.LogMessage($"A timeout event occurred.", LogEventLevel.Major);
 
             // A firmware error captured since the last command takes priority over the timeout
             // itself and is reported once, then cleared.
@@ -645,8 +636,7 @@ namespace TorriTor
 
             //Force disconnection...
             focuserCommunicator.DisconnectAndNullify();
-            string msg = "Unable to communicate with device. The device has exceeded the maximum number of allowed consecutive timeouts. Please check your cables to ensure a good clean connection. If the problem continues please contact Jalrobex Technical Support.";
-            throw new InvalidOperationException(msg);
+            throw new InvalidOperationException("Unable to communicate with device. The device has exceeded the maximum number of allowed consecutive timeouts. Please check your cables to ensure a good clean connection. If the problem continues please contact Jalrobex Technical Support.");
         }
 
         /// <summary>
@@ -656,7 +646,7 @@ namespace TorriTor
         /// <param name="resp">The type of command - SET or GET</param>
         /// <param name="purpose">The purpose of the command for better understanding</param>
         /// <param name="responseTimeout">The response time out</param>
-        internal void SendCommand(string cmd, CmdResponseOptions resp, string purpose, int responseTimeout = 2000)
+        internal void SendCommand(string cmd, CmdResponseOptions resp, string purpose, int responseTimeout = CMD_RESPONSE_TIMEOUT)
         {
             FocuserManualResetEvent waiter = new FocuserManualResetEvent(resp);
             focuserCommunicator.SendString(cmd, waiter);
@@ -677,7 +667,7 @@ namespace TorriTor
 
         private void ParseHubInfo(object sender, EventArgs e)
         {
-            Logging.Logger.LogMessage("Parsing HubInfo data", CrossCOM.Utilities.LogEventLevel.Debug);
+            Logging.Logger.LogMessage("Parsing HubInfo data", LogEventLevel.Debug);
             var lines = (e as FocuserDataReceivedEventArgs).ReceivedLines;
             LastHubInfo = new HubInfo(lines);
             hubInfoReceivedEvent.Set();
@@ -813,7 +803,7 @@ namespace TorriTor
 
         private void ClearCommErrors()
         {
-            Logging.Logger.LogMessage($"Device {InstanceID} - Clearing communication error count", CrossCOM.Utilities.LogEventLevel.Verbose);
+            Logging.Logger.LogMessage($"Device {InstanceID} - Clearing communication error count", LogEventLevel.Verbose);
 
             ClearTimeoutCount();
         }
@@ -830,7 +820,7 @@ namespace TorriTor
             // Only the first received line is kept; HandleTimeoutEvent and
             // HandleConnectionFailureReport consume and clear it.
             errorCodeReceived = lines[0];
-            Logging.Logger.LogMessage($"Device {InstanceID} - errorCodeReceved field set to: " + errorCodeReceived, CrossCOM.Utilities.LogEventLevel.Major);
+            Logging.Logger.LogMessage($"Device {InstanceID} - errorCodeReceved field set to: " + errorCodeReceived, LogEventLevel.Major);
         }
 
         /// <summary>
@@ -839,7 +829,7 @@ namespace TorriTor
         /// <returns>true if connected</returns>
         public bool ConnectHub()
         {
-            Logging.Logger.LogMessage($"Device {InstanceID} - Beginning Connection Sequence", CrossCOM.Utilities.LogEventLevel.Info);
+            Logging.Logger.LogMessage($"Device {InstanceID} - Beginning Connection Sequence", LogEventLevel.Info);
             // While Connecting is true IsHubConnected reports false, even though the communicator
             // may already be open.
             Connecting = true;
@@ -959,7 +949,7 @@ namespace TorriTor
             catch (Exception ex)
             {
                 focuserCommunicator.DisconnectAndNullify();
-                Logging.Logger.LogMessage($"Device {InstanceID} - Error receiving status and configuration information from device while attempting to connect." + System.Environment.NewLine + ex.Message, CrossCOM.Utilities.LogEventLevel.Error);
+                Logging.Logger.LogMessage($"Device {InstanceID} - Error receiving status and configuration information from device while attempting to connect." + System.Environment.NewLine + ex.Message, LogEventLevel.Error);
                 throw;
 
             }
@@ -969,7 +959,7 @@ namespace TorriTor
                 Connecting = false;
             }
 
-            Logging.Logger.LogMessage($"Device {InstanceID} - Connection sequence completed successfully!", CrossCOM.Utilities.LogEventLevel.Info);
+            Logging.Logger.LogMessage($"Device {InstanceID} - Connection sequence completed successfully!", LogEventLevel.Info);
 
             focuserCommunicator.AutoRefreshDeviceInfo = true;
             // When no device list arrived, the full profile list is used; without a ThirdLynx
@@ -977,7 +967,7 @@ namespace TorriTor
             if (AvailibleDevices.Count == 0)
             {
                 AvailibleDevices = FocuserProfiles.Focusers;
-                if (AvailibleDevices.Any() && HubController.Controller != Jalrobex.FocusLynx.Controllers.ThirdLynx)
+                if (AvailibleDevices.Any() && HubController.Controller != Controllers.ThirdLynx)
                     AvailibleDevices.RemoveAll(o => o.SubTypes.Any(s => s.Designator== "RT"));
             }
 
@@ -1009,7 +999,7 @@ namespace TorriTor
         public void DisconnectHub()
         {
 
-            Logging.Logger.LogMessage($"Disconnection from device {InstanceID} via command at: {DateTime.Now}", CrossCOM.Utilities.LogEventLevel.Info);
+            Logging.Logger.LogMessage($"Disconnection from device {InstanceID} via command at: {DateTime.Now}", LogEventLevel.Info);
             focuserCommunicator.DisconnectAndNullify();
 
         }
@@ -1024,7 +1014,7 @@ namespace TorriTor
             {
                 //There's nothing to do here. If we lose connection over USB there's not much chance we will recover
 
-                Logging.Logger.LogMessage($"Connection Dropped for device {InstanceID}, not retrying for serial connection", CrossCOM.Utilities.LogEventLevel.Error);
+                Logging.Logger.LogMessage($"Connection Dropped for device {InstanceID}, not retrying for serial connection", LogEventLevel.Error);
             }
             else
             {
@@ -1033,7 +1023,7 @@ namespace TorriTor
                 int retry;
                 for (retry = 0; retry < 15; retry++)
                 {
-                    Logging.Logger.LogMessage($"Connection Dropped for {InstanceID}, Retry attempt: " + (retry + 1), CrossCOM.Utilities.LogEventLevel.Error);
+                    Logging.Logger.LogMessage($"Connection Dropped for {InstanceID}, Retry attempt: " + (retry + 1), LogEventLevel.Error);
                     // Connection dropped, try to reconnect
                     try
                     {
@@ -1056,7 +1046,7 @@ namespace TorriTor
                     }
                 }
                 if (retry == 15)
-                    Logging.Logger.LogMessage($"Device {InstanceID} - Could not reconnect after {retry} attempts", CrossCOM.Utilities.LogEventLevel.Error);
+                    Logging.Logger.LogMessage($"Device {InstanceID} - Could not reconnect after {retry} attempts", LogEventLevel.Error);
                 ReconnectInProgress = false;
             }
         }
@@ -1330,7 +1320,7 @@ namespace TorriTor
         {
             string cmd = $"<F1SIPS>";
 
-            Logging.Logger.LogMessage("Saving new IP settings" + cmd, CrossCOM.Utilities.LogEventLevel.Info);
+            Logging.Logger.LogMessage("Saving new IP settings" + cmd, LogEventLevel.Info);
 
             FocuserManualResetEvent m = new FocuserManualResetEvent(CmdResponseOptions.SET);
             focuserCommunicator.SendString(cmd, m);

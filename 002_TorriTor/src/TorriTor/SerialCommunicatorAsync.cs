@@ -132,8 +132,6 @@ namespace TorriTor
         protected override int ReceiveIncomingData( ref byte[] bytes ){
             System.Threading.Thread.Sleep(10);                  // unfortunate, but needed. Stops overlow buffer issues with command ='>',
             var line =  myPort.ReadExisting();
-            if ( line.Length > bytes.Length )
-                bytes = new byte[line.Length];
             bytes = Encoding.ASCII.GetBytes(line);
             return bytes.Length;
         }

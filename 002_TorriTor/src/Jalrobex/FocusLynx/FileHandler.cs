@@ -40,7 +40,7 @@ namespace Jalrobex.FocusLynx
     /// </summary>
     internal class InstancedSettings : ISettingsProvider{
         private readonly string dataPath =
-            (SettingsPaths.ApplicationDataPath + "/Radian/FocuserData/Focusers/").ToString();
+            SettingsPaths.ApplicationDataPath + "/Radian/FocuserData/Focusers/";
 
         private readonly int instanceId;
 

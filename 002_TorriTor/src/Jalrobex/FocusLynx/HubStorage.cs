@@ -10,16 +10,16 @@ namespace Jalrobex.FocusLynx{
     /// persisted to HubInstanceData.xml.
     /// </summary>
     public class HubStorage{
-        private const string datapath = "/Radian/FocuserData/";
+        private const string DataFolder = "/Radian/FocuserData/";
 
         internal const string instanceDataFileName = "HubInstanceData.xml";
 
         private static readonly string dataPath =
-            (SettingsPaths.ApplicationDataPath + "/Radian/FocuserData/").ToString();
+            SettingsPaths.ApplicationDataPath + DataFolder;
 
         private static System.Collections.Generic.List<int> KeysCache;
 
-        public static int Count => Convert.ToInt32(Hubs.Count);
+        public static int Count => Hubs.Count;
 
         public static KeyedList<int, HubRev3> Hubs { get; private set; }
 

@@ -74,10 +74,9 @@ namespace Jalrobex.FocusLynx
         {
             cachedClient?.Close();
             cachedClient = new UdpClient();
-            var _localEP = new IPEndPoint(IPAddress.Any, 0);
             cachedClient.EnableBroadcast = true;
             cachedClient.MulticastLoopback = false;
-            cachedClient.Client.Bind(_localEP);
+            cachedClient.Client.Bind(new IPEndPoint(IPAddress.Any, 0));
             cachedClient.BeginReceive(ReceiveCallback, cachedClient);
 
             SendDiscoveryMessage(Encoding.ASCII.GetBytes(DiscoveryMessage));
@@ -101,13 +100,8 @@ namespace Jalrobex.FocusLynx
                 var uniCastCollection = properties.UnicastAddresses;
                 if (uniCastCollection.Count > 0)
                 {
-                    foreach (var uniCastAddress in uniCastCollection)
+                    foreach (var address in uniCastCollection)
                     {
-                        // ReSharper disable once UseNegatedPatternMatching
-                        var address = uniCastAddress as UnicastIPAddressInformation;
-                        if (address == null)
-                            continue;
-
                         if (address.Address.AddressFamily != AddressFamily.InterNetwork)
                             continue;
 
