@@ -127,12 +127,10 @@ namespace FocusLynx.Alpaca.Pages
             }
         }
         /// <summary>
-        /// Indicates if the reset command is allowed.
+        /// Disables the Reset button, so it is active only while the reset checkbox is ticked.
         /// </summary>
-        public bool AllowReset
+        public bool ResetDisabled
         {
-            // Reads as "disabled" for the Reset button, so the button is active only while the
-            // reset checkbox is ticked.
             get { return !ResetEnabled; }
         }
         /// <summary>
@@ -490,9 +488,9 @@ namespace FocusLynx.Alpaca.Pages
             builder.AddAttribute(167, "onclick", factory.Create<MouseEventArgs>(this, Reset));
             builder.AddAttribute(168, "style", "min-width:9ch; vertical-align:middle;");
             builder.AddAttribute(169, "class", "button-140");
-            // AllowReset is true while the checkbox is clear, which keeps Reset disabled until the
-            // user ticks the box beside it.
-            builder.AddAttribute(170, "disabled", AllowReset);
+            // ResetDisabled is true while the checkbox is clear, which keeps Reset disabled until
+            // the user ticks the box beside it.
+            builder.AddAttribute(170, "disabled", ResetDisabled);
             builder.AddContent(171, "Reset");
             builder.CloseElement();
             builder.AddMarkupContent(172, "\n                ");

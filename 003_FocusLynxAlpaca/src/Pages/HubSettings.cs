@@ -60,7 +60,7 @@ namespace FocusLynx.Alpaca.Pages
             // All three checkboxes share one name per hub, but as checkboxes they do not exclude
             // each other; exclusivity comes from each setter overwriting the single
             // ConnectionMethod.
-            builder.AddAttribute(29, "name", connection_method);
+            builder.AddAttribute(29, "name", ConnectionMethodGroup);
             builder.AddAttribute(30, "disabled", DisableConnection);
             builder.AddAttribute(31, "checked", BindConverter.FormatValue(Serial));
             // The bound value is ignored by the setter: unticking still selects serial, since the
@@ -73,8 +73,8 @@ namespace FocusLynx.Alpaca.Pages
             builder.OpenElement(35, "select");
             builder.AddAttribute(36, "width", "200px");
             builder.AddAttribute(37, "disabled", DisableConnection);
-            builder.AddAttribute(38, "value", BindConverter.FormatValue(SelectedComPorts));
-            builder.AddAttribute(39, "onchange", EventCallback.Factory.CreateBinder(this, (string value) => SelectedComPorts = value, SelectedComPorts));
+            builder.AddAttribute(38, "value", BindConverter.FormatValue(SelectedComPort));
+            builder.AddAttribute(39, "onchange", EventCallback.Factory.CreateBinder(this, (string value) => SelectedComPort = value, SelectedComPort));
             builder.SetUpdatesAttributeName("value");
             foreach (string port in ComPorts)
             {
@@ -97,7 +97,7 @@ namespace FocusLynx.Alpaca.Pages
             builder.AddAttribute(46, "disabled", DisableConnection);
             builder.OpenElement(47, "input");
             builder.AddAttribute(48, "type", "checkbox");
-            builder.AddAttribute(49, "name", connection_method);
+            builder.AddAttribute(49, "name", ConnectionMethodGroup);
             builder.AddAttribute(50, "disabled", DisableConnection);
             builder.AddAttribute(51, "checked", BindConverter.FormatValue(Ethernet));
             builder.AddAttribute(52, "onchange", EventCallback.Factory.CreateBinder(this, (bool value) => Ethernet = value, Ethernet));
@@ -126,7 +126,7 @@ namespace FocusLynx.Alpaca.Pages
             builder.AddAttribute(65, "class", "grid-item-left");
             builder.OpenElement(66, "input");
             builder.AddAttribute(67, "type", "checkbox");
-            builder.AddAttribute(68, "name", connection_method);
+            builder.AddAttribute(68, "name", ConnectionMethodGroup);
             builder.AddAttribute(69, "disabled", DisableConnection);
             builder.AddAttribute(70, "checked", BindConverter.FormatValue(WiFi));
             builder.AddAttribute(71, "onchange", EventCallback.Factory.CreateBinder(this, (bool value) => WiFi = value, WiFi));
@@ -178,9 +178,7 @@ namespace FocusLynx.Alpaca.Pages
             builder.AddAttribute(100, "id", "wiredip");
             builder.AddAttribute(101, "type", "button");
             builder.AddAttribute(102, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, NavWired));
-            // These "Enabled" properties return true to disable, so the attribute reads them
-            // directly.
-            builder.AddAttribute(103, "disabled", WiredConfigEnabled);
+            builder.AddAttribute(103, "disabled", WiredConfigDisabled);
             builder.AddAttribute(104, "class", "button-140");
             builder.AddContent(105, "Wired IP Config");
             builder.CloseElement();
@@ -209,7 +207,7 @@ namespace FocusLynx.Alpaca.Pages
             builder.AddAttribute(122, "id", "wifiip");
             builder.AddAttribute(123, "type", "button");
             builder.AddAttribute(124, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, NavWiFi));
-            builder.AddAttribute(125, "disabled", WiFiConfigEnabled);
+            builder.AddAttribute(125, "disabled", WiFiConfigDisabled);
             builder.AddAttribute(126, "class", "button-140");
             builder.AddContent(127, "WiFi Config");
             builder.CloseElement();
@@ -248,8 +246,7 @@ namespace FocusLynx.Alpaca.Pages
             builder.AddAttribute(152, "id", "focuser2settings");
             builder.AddAttribute(153, "type", "button");
             builder.AddAttribute(154, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, NavFocuser2));
-            // SupportsFocuser2 likewise returns true when the button should be disabled.
-            builder.AddAttribute(155, "disabled", SupportsFocuser2);
+            builder.AddAttribute(155, "disabled", Focuser2SettingsDisabled);
             builder.AddAttribute(156, "class", "button-140");
             builder.AddContent(157, "Setup Focuser 2");
             builder.CloseElement();
@@ -264,7 +261,7 @@ namespace FocusLynx.Alpaca.Pages
         /// <summary>
         /// Suffixing the hub id keeps checkbox groups of different hubs apart.
         /// </summary>
-        public string connection_method { get => "connection_method" + HubID.ToString(); } 
+        public string ConnectionMethodGroup { get => "connection_method" + HubID.ToString(); } 
 
         private Dictionary<string, string> settings = new Dictionary<string, string>();
 
@@ -326,10 +323,10 @@ namespace FocusLynx.Alpaca.Pages
                 // Prefer the hub's saved port if it is still listed, else the first one; with an
                 // empty list the selection stays as it was.
                 if (ComPorts.Contains(Hub.COMPortName))
-                    SelectedComPorts = Hub.COMPortName;
+                    SelectedComPort = Hub.COMPortName;
 
                 else if (ComPorts.Length > 0)
-                    SelectedComPorts = ComPorts[0];
+                    SelectedComPort = ComPorts[0];
             }
         }
         public bool Ethernet 
@@ -367,7 +364,7 @@ namespace FocusLynx.Alpaca.Pages
             }
         }
 
-        public bool WiredConfigEnabled
+        public bool WiredConfigDisabled
         {
             get
             {
@@ -379,7 +376,7 @@ namespace FocusLynx.Alpaca.Pages
                 return !Hub.HubController.SupportsEthernet;
             }
         }
-        public bool WiFiConfigEnabled
+        public bool WiFiConfigDisabled
         {
             get
             {
@@ -390,7 +387,7 @@ namespace FocusLynx.Alpaca.Pages
             }
         }
 
-        public bool SupportsFocuser2
+        public bool Focuser2SettingsDisabled
         {
             get
             {
@@ -402,15 +399,15 @@ namespace FocusLynx.Alpaca.Pages
             }
         }
 
-        public string SelectedComPorts
+        public string SelectedComPort
         {
             get
             {
-                return GetSetting("SelectedComPorts" + HubID.ToString());
+                return GetSetting("SelectedComPort" + HubID.ToString());
             }
             set
             {
-                SetSetting("SelectedComPorts" + HubID.ToString(), value);
+                SetSetting("SelectedComPort" + HubID.ToString(), value);
             }
         }
         public string SelectedEthernet
@@ -624,10 +621,10 @@ namespace FocusLynx.Alpaca.Pages
             await base.SetParametersAsync(parameters);
 
             if (ComPorts.Contains(Hub.COMPortName))
-                SelectedComPorts = Hub.COMPortName;
+                SelectedComPort = Hub.COMPortName;
 
             else if (ComPorts.Length > 0)
-                SelectedComPorts = ComPorts[0];
+                SelectedComPort = ComPorts[0];
 
             if (EthernetIPs.Contains(Hub.SavedIPAddress))
                 SelectedEthernet = Hub.SavedIPAddress;
@@ -718,7 +715,7 @@ namespace FocusLynx.Alpaca.Pages
             Hub.ConnectionMethod = ConnectionMethod;
 
             if (ConnectionMethod == TorriTor.ConnectionMethods.Serial)
-                Hub.COMPortName = SelectedComPorts;
+                Hub.COMPortName = SelectedComPort;
 
             else if (ConnectionMethod == TorriTor.ConnectionMethods.WiFi)
             {

@@ -87,7 +87,7 @@ namespace FocusLynx.Alpaca.Pages
             // "disabled" is set to the inverse of the checkbox, so Remove stays disabled until the
             // confirmation box is ticked. Blazor drops the attribute entirely when the value is
             // false.
-            builder.AddAttribute(39, "disabled", AllowRemove);
+            builder.AddAttribute(39, "disabled", RemoveDisabled);
             builder.AddContent(40, "Remove");
             builder.CloseElement();
             builder.CloseElement();
@@ -112,7 +112,7 @@ namespace FocusLynx.Alpaca.Pages
         }
 
         private bool EnableRemove { get; set; }
-        private bool AllowRemove { get => !EnableRemove; }
+        private bool RemoveDisabled { get => !EnableRemove; }
 
         public void AddHub()
         {
