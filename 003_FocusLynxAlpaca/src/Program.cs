@@ -59,18 +59,18 @@ namespace FocusLynx.Alpaca
                     autoBindSettings = true;
                     Console.WriteLine("No startup url args detected, binding to saved server settings.");
                     slogger.LogMessage("No startup url args detected, binding to saved server settings.");
-                    string[] tmp = new string[args.Length + 1];
-                    args.CopyTo(tmp, 0);
-                    string bind_url = "--urls=http://";
+                    string[] argsWithUrl = new string[args.Length + 1];
+                    args.CopyTo(argsWithUrl, 0);
+                    string bindUrl = "--urls=http://";
                     if (ServerSettings.Default.AllowRemoteAccess)
-                        bind_url += "*";
+                        bindUrl += "*";
                     else
-                        bind_url += "localhost";
-                    bind_url += ":" + ServerSettings.Default.Port.ToString();
-                    Console.WriteLine("Startup URL args: " + bind_url);
-                    slogger.LogMessage("Startup URL args: " + bind_url);
-                    tmp[args.Length] = bind_url;
-                    args = tmp;
+                        bindUrl += "localhost";
+                    bindUrl += ":" + ServerSettings.Default.Port.ToString();
+                    Console.WriteLine("Startup URL args: " + bindUrl);
+                    slogger.LogMessage("Startup URL args: " + bindUrl);
+                    argsWithUrl[args.Length] = bindUrl;
+                    args = argsWithUrl;
                 }
 
 
@@ -99,17 +99,17 @@ namespace FocusLynx.Alpaca
                             {
                                 // Splitting on '/' takes "localhost:5000", and the part before ':'
                                 // is the host.
-                                string bindAdress = a.Split('/')[2].Split(':')[0];
-                                ServerSettings.Default.AllowRemoteAccess = !Server.IsLocalIpAddress(bindAdress);
+                                string bindAddress = a.Split('/')[2].Split(':')[0];
+                                ServerSettings.Default.AllowRemoteAccess = !Server.IsLocalIpAddress(bindAddress);
                             }
                             slogger.LogMessage($"Setting remote access to {ServerSettings.Default.AllowRemoteAccess}");
                             ServerSettings.Save();
                         }
                     }
                 }
-                catch (Exception e1)
+                catch (Exception ex)
                 {
-                    slogger.LogMessage(e1);
+                    slogger.LogMessage(ex);
                 }
                 // The lambdas read ServerSettings.Default each time they are called, so later
                 // changes to the settings are seen.
@@ -121,11 +121,11 @@ namespace FocusLynx.Alpaca
                 try
                 {
                     // A failure here is only logged, and the web host still starts.
-                    Server discoveryServer = new Server(ServerSettings.Default.Port, true, false);
+                    new Server(ServerSettings.Default.Port, true, false);
                 }
-                catch (Exception e1)
+                catch (Exception ex)
                 {
-                    slogger.LogMessage(e1);
+                    slogger.LogMessage(ex);
                 }
                 try
                 {
@@ -139,10 +139,10 @@ namespace FocusLynx.Alpaca
                     slogger.LogMessage(ex);
                 }
             }
-            catch (Exception e0)
+            catch (Exception ex)
             {
-                Log.Error("{Text:l}", e0.Message);
-                Log.Error("{Text:l}", e0.StackTrace);
+                Log.Error("{Text:l}", ex.Message);
+                Log.Error("{Text:l}", ex.StackTrace);
             }
 
             // Reached after the host stops or after a logged failure, but not after the reset or

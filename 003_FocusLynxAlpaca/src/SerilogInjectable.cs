@@ -8,16 +8,15 @@ namespace FocusLynx.Alpaca
     {
         public LogEventLevel LoggingLevel { get; set; } = LogEventLevel.Information;
 
-        private static string GetLoggingPath
+        private static string LoggingPath
         {
             get
             {
                 // The logs live under the current user's local application data folder, so each
                 // user has separate logs.
-                var LocalAppData = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.DoNotVerify);
+                var localAppData = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.DoNotVerify);
 
-                var path = System.IO.Path.Combine(LocalAppData, @"Radian/Logs/Focus");
-                return path;
+                return System.IO.Path.Combine(localAppData, @"Radian/Logs/Focus");
             }
         }
 
@@ -26,7 +25,7 @@ namespace FocusLynx.Alpaca
             // With daily rolling, Serilog inserts the date before the extension, giving one file
             // per day named like RadianFocus-Log-yyyyMMdd.txt.
             var configuration  = new LoggerConfiguration()
-                                .WriteTo.File(System.IO.Path.Combine(GetLoggingPath, "RadianFocus-Log-.txt"), outputTemplate: "{Timestamp:yyyy-MM-dd HH:mm:ss.fff zzz} [{Level:u3}] {Message:lj}{NewLine}{Exception}", rollingInterval: RollingInterval.Day);
+                                .WriteTo.File(System.IO.Path.Combine(LoggingPath, "RadianFocus-Log-.txt"), outputTemplate: "{Timestamp:yyyy-MM-dd HH:mm:ss.fff zzz} [{Level:u3}] {Message:lj}{NewLine}{Exception}", rollingInterval: RollingInterval.Day);
 
             var log = configuration.CreateLogger();
             // This replaces the global logger, so every static Log call in the process writes

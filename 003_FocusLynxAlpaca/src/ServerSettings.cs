@@ -9,7 +9,7 @@ namespace FocusLynx.Alpaca
     {
         static private string dataPath = SettingsPaths.ApplicationDataPath + "/Radian/FocuserData/";
 
-        static private readonly string instanceDataFileName = "ServerSettings.xml";
+        static private readonly string settingsFileName = "ServerSettings.xml";
 
         /// <summary>
         /// A missing or unreadable file falls back to defaults, so Default is set once the class is
@@ -19,7 +19,7 @@ namespace FocusLynx.Alpaca
         {
             try
             {
-                Default = FileSerializer.DeSerializeObjectFromFile<Settings>(dataPath + instanceDataFileName);
+                Default = FileSerializer.DeSerializeObjectFromFile<Settings>(dataPath + settingsFileName);
             }
             catch
             {
@@ -35,7 +35,7 @@ namespace FocusLynx.Alpaca
             try
             {
                 // If Default was set to null, defaults are written instead.
-                FileSerializer.SerializeObject<Settings>(Default ?? new Settings(), dataPath + instanceDataFileName);
+                FileSerializer.SerializeObject<Settings>(Default ?? new Settings(), dataPath + settingsFileName);
             }
             catch (Exception ex)
             {
@@ -52,7 +52,7 @@ namespace FocusLynx.Alpaca
             Default = new Settings();
             try
             {
-                FileSerializer.SerializeObject<Settings>(new Settings(), dataPath + instanceDataFileName);
+                FileSerializer.SerializeObject<Settings>(new Settings(), dataPath + settingsFileName);
                 return;
             }
             catch (Exception)
@@ -65,7 +65,7 @@ namespace FocusLynx.Alpaca
                 // loads defaults. A failed delete is only logged.
                 try
                 {
-                    File.Delete(dataPath + instanceDataFileName);
+                    File.Delete(dataPath + settingsFileName);
                 }
                 catch (Exception ex)
                 {
