@@ -303,12 +303,12 @@ namespace FocusLynx.Alpaca.Pages
         {
             // This check runs after every render, not only the first one. A FocuserID whose hub
             // index (FocuserID / 2) is not in storage sends the user to focuser 0 with a pop-up.
-            if (!Jalrobex.FocusLynx.HubStorage.Hubs.ContainsKey((int)(FocuserID/2)))
+            if (!Jalrobex.FocusLynx.HubStorage.Hubs.ContainsKey(FocuserID/2))
             {
                 DisplayError("Unknown focuser requested, redirecting to default");
                 // With false, the navigation is a normal in-app link change and keeps a browser
                 // history entry.
-                NavigationManager.NavigateTo("/focuslynxfocuser/" + 0.ToString(), false);
+                NavigationManager.NavigateTo("/focuslynxfocuser/0", false);
             }
 
             base.OnAfterRender(firstRender);

@@ -582,7 +582,7 @@ namespace FocusLynx.Alpaca.Pages
             if (!HubStorage.Hubs.ContainsKey(HubID))
             {
                 DisplayError("Unknown Hub Requested, redirecting to default");
-                NavigationManager.NavigateTo("/instancesettings/" + 0.ToString(), false);
+                NavigationManager.NavigateTo("/instancesettings/0", false);
             }
 
             base.OnAfterRender(firstRender);

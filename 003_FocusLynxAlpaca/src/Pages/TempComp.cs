@@ -243,8 +243,8 @@ namespace FocusLynx.Alpaca.Pages
             // up hub 1. Any id whose hub is missing is redirected to instance 0.
             if (HubStorage.Hubs.ContainsKey(FocuserID / 2) == false)
             {
-                DisplayError($"Unknown hub requested, redirecting to default");
-                NavigationManager.NavigateTo($"/instancesettings/{0}");
+                DisplayError("Unknown hub requested, redirecting to default");
+                NavigationManager.NavigateTo("/instancesettings/0");
             }
 
             base.OnAfterRender(firstRender);

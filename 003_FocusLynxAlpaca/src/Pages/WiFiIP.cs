@@ -177,7 +177,7 @@ namespace FocusLynx.Alpaca.Pages
             {
                 DisplayError("Unknown hub requested, redirecting to default");
                 // The redirect always goes to hub 0, whatever ID was requested.
-                NavigationManager.NavigateTo("/instancesettings/" + 0.ToString());
+                NavigationManager.NavigateTo("/instancesettings/0");
             }
             base.OnAfterRender(firstRender);
         }

@@ -475,7 +475,7 @@ namespace FocusLynx.Alpaca.Pages
             if (HubStorage.Hubs.ContainsKey(HubID) == false)
             {
                 DisplayError("Unknown hub requested, redirecting to default");
-                NavigationManager.NavigateTo("/instancesettings/" + 0.ToString());
+                NavigationManager.NavigateTo("/instancesettings/0");
             }
             base.OnAfterRender(firstRender);
         }
