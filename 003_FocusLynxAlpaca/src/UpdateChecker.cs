@@ -45,7 +45,7 @@ namespace FocusLynx.Alpaca
         /// </summary>
         public void RefreshVersionInfo()
         {
-            if (!tryToGetLatestVersionFromServer())
+            if (!TryToGetLatestVersionFromServer())
                 throw new ApplicationException("Unable to read the latest version from the website. You may want to check for updates manually.");
         }
 
@@ -53,7 +53,7 @@ namespace FocusLynx.Alpaca
         {
             // could do this quicker with simple String compare, but that might not work for versions 1.0.0 vs 0.99.9 vs 0.100.0
             // so parse into version strings and compare them
-            if (tryToGetLatestVersionFromServer())
+            if (TryToGetLatestVersionFromServer())
             {
                 // Version compares component by component, so 0.100.0 is lower than 1.0.0.
                 if (CurrentVersion.CompareTo(LatestVersion) < 0)
@@ -76,7 +76,7 @@ namespace FocusLynx.Alpaca
             }
         }
 
-        private bool tryToGetLatestVersionFromServer()
+        private bool TryToGetLatestVersionFromServer()
         {
             try
             {

@@ -98,7 +98,7 @@ namespace FocusLynx.Alpaca.Discovery
             }
             else
             {
-                UdpClient server = NewClient(IPAddress.IPv6Any, 0);
+                NewClient(IPAddress.IPv6Any, 0);
             }
         }
 

@@ -185,16 +185,16 @@ namespace FocusLynx.Alpaca.Pages {
                 if (Connected) {
                     // The absolute target is clamped to 0..MaxStep before it is sent. For example,
                     // an entry of 70000 with a MaxStep of 60000 moves to 60000, and -5 moves to 0.
-                    int MoveTo = MoveAmount;
+                    int moveTo = MoveAmount;
 
-                    if (MoveTo < 0) {
-                        MoveTo = 0;
+                    if (moveTo < 0) {
+                        moveTo = 0;
                     }
-                    if (MoveTo > Focuser.MaxStep) {
-                        MoveTo = Focuser.MaxStep;
+                    if (moveTo > Focuser.MaxStep) {
+                        moveTo = Focuser.MaxStep;
                     }
 
-                    Focuser.Move(MoveTo);
+                    Focuser.Move(moveTo);
                 }
             }
             catch (Exception ex) {
@@ -212,11 +212,11 @@ namespace FocusLynx.Alpaca.Pages {
                 if (Connected) {
                     // The inward step stops at 0. For example, a position of 50 and a step of 100
                     // moves to 0, not -50.
-                    int MoveTo = Focuser.Position - RelMoveAmount;
-                    if (MoveTo < 0) {
-                        MoveTo = 0;
+                    int moveTo = Focuser.Position - RelMoveAmount;
+                    if (moveTo < 0) {
+                        moveTo = 0;
                     }
-                    Focuser.Move(MoveTo);
+                    Focuser.Move(moveTo);
                 }
             }
             catch (Exception ex) {
@@ -234,11 +234,11 @@ namespace FocusLynx.Alpaca.Pages {
                 if (Connected) {
                     // The outward step stops at MaxStep. For example, a position of 59950 and a
                     // step of 100 with a MaxStep of 60000 moves to 60000.
-                    int MoveTo = Focuser.Position + RelMoveAmount;
-                    if (MoveTo > Focuser.MaxStep) {
-                        MoveTo = Focuser.MaxStep;
+                    int moveTo = Focuser.Position + RelMoveAmount;
+                    if (moveTo > Focuser.MaxStep) {
+                        moveTo = Focuser.MaxStep;
                     }
-                    Focuser.Move(MoveTo);
+                    Focuser.Move(moveTo);
                 }
             }
             catch (Exception ex) {
